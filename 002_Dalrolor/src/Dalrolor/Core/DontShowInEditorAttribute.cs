@@ -1,0 +1,15 @@
+using System;
+
+namespace Dalrolor.Core
+{
+    /// <summary>
+    /// Carries no data; only its presence on a member matters.
+    /// </summary>
+    public class DontShowInEditorAttribute : Attribute
+    {
+        public DontShowInEditorAttribute()
+        {
+        }
+    }
+
+}

@@ -1,0 +1,73 @@
+using System;
+using System.Collections.Generic;
+using Microsoft.Xna.Framework;
+using Dalrolor.Core;
+using Dalrolor.Core.Components;
+
+namespace LudumDareTest2.Systems
+{
+    /// <summary>
+    /// Removes entities whose Expiry time has already passed when they are added. Time is counted
+    /// in ticks of 1/16 s.
+    /// </summary>
+    class ExpirySystem : EntitySystem
+    {
+        const float TimeStep = 1.0f / 16.0f;
+        IComponentMapper<Expiry> expiryComponents;
+
+        float ellapsedSoFar = 0;
+        // Actually in 16ths of a second
+        uint totalAbsoluteTime = 0;
+
+        List<int> removeEntityWorker = new List<int>();
+
+        public void Update(GameTime gameTime)
+        {
+            ellapsedSoFar += (float)gameTime.ElapsedGameTime.TotalSeconds;
+            // At most one tick is added per call. Any surplus stays in ellapsedSoFar and is spent
+            // on later calls.
+            if (ellapsedSoFar > TimeStep)
+            {
+                ellapsedSoFar -= TimeStep;
+                totalAbsoluteTime++;
+            }
+        }
+
+        protected override int OnHandleMessage(Entity target, Message message, ref MessageData data, object sender)
+        {
+            switch (message)
+            {
+                case Message.SetSecondsForExpiry:
+                    {
+                        var expiry = expiryComponents.GetComponentFor(target);
+                        var seconds = data.Int32;
+                        // The sum is done in long so a negative second count subtracts. For
+                        // example, tick 100 plus 3 seconds gives 148.
+                        expiry.ExpireAbsoluteTime = (uint)((long)totalAbsoluteTime + 16L * seconds);
+                        data.Handled = true;
+                    }
+                    break;
+            }
+            return 0;
+        }
+
+        protected override void OnEntityAdded(Entity entity, int liveId)
+        {
+            var expiry = expiryComponents.GetComponentFor(entity);
+            // An expiry equal to the current tick already counts as passed. Such entities are only
+            // queued here.
+            if (expiry.ExpireAbsoluteTime <= totalAbsoluteTime)
+            {
+                removeEntityWorker.Add((int)entity.LiveId);
+            }
+        }
+
+        protected override void OnProcessEntities()
+        {
+            // All queued entities are freed in one deep batch. The list is then emptied so no id
+            // is freed twice.
+            EntityManager.Main.Free(removeEntityWorker, EntityFreeOptions.Deep);
+            removeEntityWorker.Clear();
+        }
+    }
+}
