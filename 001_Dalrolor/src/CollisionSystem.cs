@@ -11,6 +11,6 @@ class CollisionSystem : EntitySystem
         new int[] { 1, 
                     3,
                     5 },
-        new Message[] { Message.Update })
+        null)
     { }
 }

@@ -28,11 +28,11 @@ namespace LudumDareTest2.Systems
         private Effect laserEffect;
 
         public LaserSystem(Camera camera, Game game)
-            : base(new ComponentReference[] { ComponentReference.LaserInteractive, ComponentReference.Placement, ComponentReference.Aspect }, null)
+            : base(new int[] { ComponentTypeIds.LaserInteractive, ComponentTypeIds.Placement, ComponentTypeIds.Aspect }, null)
         {
-            laserComponents = EntityManager.Main.GetComponentManager<LaserInteractive>(ComponentReference.LaserInteractive);
-            placementComponents = EntityManager.Main.GetComponentManager<Placement>(ComponentReference.Placement);
-            aspectComponents = EntityManager.Main.GetComponentManager<Aspect>(ComponentReference.Aspect);
+            laserComponents = EntityManager.Main.GetComponentManager<LaserInteractive>(ComponentTypeIds.LaserInteractive);
+            placementComponents = EntityManager.Main.GetComponentManager<Placement>(ComponentTypeIds.Placement);
+            aspectComponents = EntityManager.Main.GetComponentManager<Aspect>(ComponentTypeIds.Aspect);
             this.camera = camera;
             this.game = game;
             laserEffect = game.Content.Load<Effect>("Effects\\Laser");
@@ -130,8 +130,8 @@ namespace LudumDareTest2.Systems
                 Entity lastEntity = em.GetEntityByLiveId(gridLiveIds[index]);
                 Entity newEntity = em.GetEntityByLiveId(liveId);
 
-                Component lastPlayer = em.GetComponent(lastEntity, ComponentReference.MouseInput);
-                Component newPlayer = em.GetComponent(newEntity, ComponentReference.MouseInput);
+                Component lastPlayer = em.GetComponent(lastEntity, ComponentTypeIds.MouseInput);
+                Component newPlayer = em.GetComponent(newEntity, ComponentTypeIds.MouseInput);
                 if (newPlayer != null)
                 {
                     bannedLiveIds.Add(liveId); //New player ignore newEntity

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using Dalrolor.Core;
+using Dalrolor.Core.Components;
 using Microsoft.Xna.Framework;
 
 namespace LudumDareTest2.Systems
@@ -13,6 +14,12 @@ namespace LudumDareTest2.Systems
 		IComponentMapper<Dalrolor.Core.Components.Scripts> scriptsComponents;
 		ScriptFlags flagsMask;
 		GameTime gameTime;
+
+		public ScriptsSystem()
+			: base( new int[] { ComponentTypeIds.Scripts }, new Message[] { Message.AddScript } )
+		{
+			this.scriptsComponents = EntityManager.Main.GetComponentManager<Dalrolor.Core.Components.Scripts>( ComponentTypeIds.Scripts );
+		}
 
 		/// <summary>
 		/// Only stores values. Call it before entities are processed, or they run with the previous
@@ -37,7 +44,7 @@ namespace LudumDareTest2.Systems
 				if ( scriptsComponent == null)
 				{
 					bool createdNew;
-					scriptsComponent = ( Dalrolor.Core.Components.Scripts )EntityManager.Main.AddComponentToEntity( target,( int )ComponentTypeId.Scripts, out createdNew );
+					scriptsComponent = ( Dalrolor.Core.Components.Scripts )EntityManager.Main.AddComponentToEntity( target,( int )ComponentTypeIds.Scripts, out createdNew );
 					// Checked in debug builds only.
 					Debug.Assert( createdNew );
 				}

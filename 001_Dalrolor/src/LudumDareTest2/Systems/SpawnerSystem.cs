@@ -75,7 +75,7 @@ namespace LudumDareTest2.Systems
                         {
                             // A span of a whole day means no time window. Otherwise the window
                             // starts at HourOfDayRestriction and lasts HourSpanRestriction hours.
-                            if (spawner.HourSpanRestriction != BaseTimeFrame.HoursPerDay) // If this spawner has no restrictions then just spawn
+                            if (spawner.HourSpanRestriction != 24) // If this spawner has no restrictions then just spawn
                             {
                                 float hourOfDay = Universe.Main.GetHourTimeOfDay();
 
@@ -83,11 +83,11 @@ namespace LudumDareTest2.Systems
                                 // A window past midnight is unwrapped. With 24 hours per day,
                                 // start 22 and span 4 end at 26, so hour 1 becomes 25 and falls
                                 // inside.
-                                if (finishingHour > BaseTimeFrame.HoursPerDay)
+                                if (finishingHour > 24)
                                 {
                                     if (hourOfDay < spawner.HourOfDayRestriction)
                                     {
-                                        hourOfDay += BaseTimeFrame.HoursPerDay;
+                                        hourOfDay += 24;
                                     }
                                 }
 

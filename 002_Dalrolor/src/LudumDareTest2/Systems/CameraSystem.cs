@@ -13,9 +13,9 @@ namespace LudumDareTest2.Systems
         private Camera camera;
 
         public CameraSystem(Camera camera)
-            :base(new []{((int)ComponentTypeId.ViewPoint)}, null)
+            :base(new []{((int)ComponentTypeIds.ViewPoint)}, null)
         {
-            viewPointComponents = EntityManager.Main.GetComponentManager<Dalrolor.Core.Components.ViewPoint>((int)ComponentTypeId.ViewPoint);
+            viewPointComponents = EntityManager.Main.GetComponentManager<Dalrolor.Core.Components.ViewPoint>((int)ComponentTypeIds.ViewPoint);
             this.camera = camera;
         }
 
@@ -52,7 +52,7 @@ namespace LudumDareTest2.Systems
                     var viewpoint = viewPointComponents.GetComponentFor(entity);
                     if (viewpoint.FollowEntity)
                     {
-                        var placement = EntityManager.Main.GetComponent(entity, (int)ComponentTypeId.Placement) as Placement;
+                        var placement = EntityManager.Main.GetComponent(entity, (int)ComponentTypeIds.Placement) as Placement;
                         if (placement != null)
                         {
                             Vector3 position;

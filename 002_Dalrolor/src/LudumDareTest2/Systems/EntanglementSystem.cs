@@ -5,6 +5,7 @@ using Microsoft.Xna.Framework;
 using Dalrolor;
 using Dalrolor.Core;
 using Dalrolor.Core.Components;
+using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using LudumDareTest2;
@@ -22,11 +23,26 @@ namespace LudumDareTest2.Systems
         private IComponentMapper<Placement> placementComponents;
         private IComponentMapper<Entanglement> entanglementComponents;
 
-        public EntanglementSystem()
-            : base(new int[] { ComponentMapper.ComponentMapper_Placement, ComponentMapper.ComponentMapper_Entanglement }, null)
+        public EntanglementSystem(Camera camera, ContentManager content, Game game)
+            : base(new int[] { ComponentTypeIds.Placement, ComponentTypeIds.Entanglement }, new Message[] { Message.EntanglementOriginator })
         {
-            placementComponents = EntityManager.ComponentManagers[ComponentMapper.ComponentMapper_Placement] as IComponentMapper<Placement>;
-            entanglementComponents = EntityManager.ComponentManagers[ComponentMapper.ComponentMapper_Entanglement] as IComponentMapper<Entanglement>;
+            this.camera = camera;
+            this.game = game;
+            entanglementEffect = content.Load<Effect>("Effects\\Entanglement");
+            // One quad of four vertices and six indices per drawn link, as in LaserSystem.
+            laserVertices = new VertexPositionColorTexture[MaxPrimitives * 4];
+            laserIndices = new short[MaxPrimitives * 6];
+            for (int i = 0; i < MaxPrimitives; i++)
+            {
+                laserIndices[i * 6] = (short)(i * 4);
+                laserIndices[i * 6 + 1] = (short)(i * 4 + 1);
+                laserIndices[i * 6 + 2] = (short)(i * 4 + 2);
+                laserIndices[i * 6 + 3] = (short)(i * 4 + 2);
+                laserIndices[i * 6 + 4] = (short)(i * 4 + 1);
+                laserIndices[i * 6 + 5] = (short)(i * 4 + 3);
+            }
+            placementComponents = EntityManager.Main.GetComponentManager<Placement>(ComponentTypeIds.Placement);
+            entanglementComponents = EntityManager.Main.GetComponentManager<Entanglement>(ComponentTypeIds.Entanglement);
             // Indexed by live id, so one slot per possible live entity. Each entry records which
             // property that entity is currently driving for its pair, or None.
             originators = new EntangledProperties[EntityManager.MaxEntities];

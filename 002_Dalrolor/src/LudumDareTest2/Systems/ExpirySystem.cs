@@ -7,8 +7,8 @@ using Dalrolor.Core.Components;
 namespace LudumDareTest2.Systems
 {
     /// <summary>
-    /// Removes entities whose Expiry time has already passed when they are added. Time is counted
-    /// in ticks of 1/16 s.
+    /// Removes entities whose Expiry time has passed, whether on being added or later. Time is
+    /// counted in ticks of 1/16 s.
     /// </summary>
     class ExpirySystem : EntitySystem
     {
@@ -20,6 +20,12 @@ namespace LudumDareTest2.Systems
         uint totalAbsoluteTime = 0;
 
         List<int> removeEntityWorker = new List<int>();
+
+        public ExpirySystem()
+            : base(new int[] { ComponentTypeIds.Expiry }, new Message[] { Message.SetSecondsForExpiry })
+        {
+            expiryComponents = EntityManager.Main.GetComponentManager<Expiry>(ComponentTypeIds.Expiry);
+        }
 
         public void Update(GameTime gameTime)
         {
@@ -64,6 +70,14 @@ namespace LudumDareTest2.Systems
 
         protected override void OnProcessEntities()
         {
+            for (int i = 0; i < partitionIndex; i++)
+            {
+                var entity = EntityManager.Main.GetEntityByLiveId(slotToLiveId[i]);
+                if (expiryComponents.GetComponentFor(entity).ExpireAbsoluteTime <= totalAbsoluteTime)
+                {
+                    removeEntityWorker.Add(slotToLiveId[i]);
+                }
+            }
             // All queued entities are freed in one deep batch. The list is then emptied so no id
             // is freed twice.
             EntityManager.Main.Free(removeEntityWorker, EntityFreeOptions.Deep);

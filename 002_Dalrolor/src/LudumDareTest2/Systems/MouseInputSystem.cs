@@ -42,7 +42,7 @@ namespace LudumDareTest2.Systems
         private bool reachedDragThreshold;
         
         public MouseInputSystem(CollisionSystem collisionSystem, Camera camera, Game game)
-            : base(new int[] { (int)ComponentTypeId.MouseInput, (int)ComponentTypeId.Placement, (int)ComponentTypeId.Aspect },
+            : base(new int[] { (int)ComponentTypeIds.MouseInput, (int)ComponentTypeIds.Placement, (int)ComponentTypeIds.Aspect },
             null)
         {
             swoosh = game.Content.Load<SoundEffect>("Audio\\Swoosh");
@@ -51,9 +51,9 @@ namespace LudumDareTest2.Systems
             vibrate.IsLooped = true;
             // Starts looping silent so later only the volume has to change.
             vibrate.Play();
-            inputComponents = EntityManager.Main.GetComponentManager<Dalrolor.Core.Components.MouseInput>((int)ComponentTypeId.MouseInput);
-            placementComponents = EntityManager.Main.GetComponentManager<Dalrolor.Core.Components.Placement>((int)ComponentTypeId.Placement);
-            aspectComponents = EntityManager.Main.GetComponentManager<Dalrolor.Core.Components.Aspect>((int)ComponentTypeId.Aspect);
+            inputComponents = EntityManager.Main.GetComponentManager<Dalrolor.Core.Components.MouseInput>((int)ComponentTypeIds.MouseInput);
+            placementComponents = EntityManager.Main.GetComponentManager<Dalrolor.Core.Components.Placement>((int)ComponentTypeIds.Placement);
+            aspectComponents = EntityManager.Main.GetComponentManager<Dalrolor.Core.Components.Aspect>((int)ComponentTypeIds.Aspect);
             this.collisionSystem = collisionSystem;
             this.camera = camera;
             this.game = game;
@@ -151,7 +151,7 @@ namespace LudumDareTest2.Systems
                         {
                             // we actually wanted to rotate it
                             // potentially tell the entity you were rotated
-                            entity.SendMessage(Message.EntanglementOriginator, (int)OriginatorTypes.MouseRotate, this);
+                            entity.SendMessage(Message.EntanglementOriginator, (int)EntangledProperties.Orientation, this);
                             // handled specially for this rotate animation
                             var newIntegerOrientation = placementComponent.IntegerOrientation;
                             // A quarter turn per click; orientation 3 becomes 4, 360 degrees, not
@@ -160,7 +160,7 @@ namespace LudumDareTest2.Systems
                             bool shouldSerialize;
                             // Adds an Animation component each click to run the turn from the
                             // current angle.
-                            var animation = (Animation)manager.AddComponentToEntity(entity, (int)ComponentTypeId.Animation, out shouldSerialize);
+                            var animation = (Animation)manager.AddComponentToEntity(entity, (int)ComponentTypeIds.Animation, out shouldSerialize);
 
                             var newOrientationAngle = newIntegerOrientation * 90;
                             swoosh.Play();
@@ -178,7 +178,7 @@ namespace LudumDareTest2.Systems
                     if (mouseDelta.Length() > minimumDragDelta)
                     {
                         reachedDragThreshold = true;
-                        entity.SendMessage(Message.EntanglementOriginator, (int)OriginatorTypes.Mouse, this);
+                        entity.SendMessage(Message.EntanglementOriginator, (int)EntangledProperties.Position, this);
                         // start moving to it
                         mouseDelta /= camera.Scale;
                         var objectDelta = objectDragStart + mouseDelta;

@@ -27,11 +27,11 @@ namespace LudumDareTest2.Systems
 
         public RenderSystem(Camera camera)
             : base(
-                new int[]{Aspect.StaticTypeId,Placement.StaticTypeId}
+                new int[]{ComponentTypeIds.Aspect,ComponentTypeIds.Placement}
         )
         {
-            placementComponents = EntityManager.Main.GetComponentManager<Placement>(Placement.StaticTypeId);
-            aspectComponents = EntityManager.Main.GetComponentManager<Aspect>(Aspect.StaticTypeId);
+            placementComponents = EntityManager.Main.GetComponentManager<Placement>(ComponentTypeIds.Placement);
+            aspectComponents = EntityManager.Main.GetComponentManager<Aspect>(ComponentTypeIds.Aspect);
 
             this.camera = camera;
             

@@ -22,7 +22,7 @@ namespace Dalrolor.Core.Components
         // Triggers which have been used and removed from the active list.
         List<int> UsedWordTriggers;
         public ConversationSource()
-            : base(ComponentTypes.ConversationSource)
+            : base(ComponentTypeIds.ConversationSource)
         {
             ActiveWordTriggers = new List<int>(10);
             UsedWordTriggers = new List<int>(10);

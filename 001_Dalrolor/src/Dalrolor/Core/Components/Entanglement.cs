@@ -38,7 +38,7 @@ namespace Dalrolor.Core.Components
         private bool positionHFlip;
 
         public Entanglement()
-            : base(ComponentId)
+            : base(ComponentTypeIds.Entanglement)
         {
             // -1 means no partner; the systems and the loader both test for this value.
             this.UniqueIdOfPairPosition = -1;

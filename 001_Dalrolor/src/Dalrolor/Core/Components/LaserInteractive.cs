@@ -1,4 +1,3 @@
-using Dalrolor.Common;
 using System;
 using System.IO;
 using Microsoft.Xna.Framework;
@@ -12,7 +11,7 @@ namespace Dalrolor.Core.Components
     public class LaserInteractive : Component
     {
         const byte CurrentVersion = 1;
-        public LaserInteractive() : base(ComponentReference.LaserInteractive)
+        public LaserInteractive() : base(ComponentTypeIds.LaserInteractive)
         {
         }
 

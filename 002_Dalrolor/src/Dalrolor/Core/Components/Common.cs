@@ -7,7 +7,7 @@ namespace Dalrolor.Core.Components
         private const byte CurrentVersion = 1;
 
         public Common()
-            : base(IdEnum.Common)
+            : base(ComponentTypeIds.Common)
         {
         }
 

@@ -13,7 +13,7 @@ namespace Dalrolor.Core.Components
         private List<int> ContainedUniqueIds;
 
         public Inventory()
-            : base(IdEnum.Inventory)
+            : base(ComponentTypeIds.Inventory)
         {
             ContainedUniqueIds = new List<int>();
         }

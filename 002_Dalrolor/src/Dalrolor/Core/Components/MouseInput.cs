@@ -9,7 +9,7 @@ namespace Dalrolor.Core.Components
     /// </summary>
     public class MouseInput : Component
     {
-        public MouseInput() : base((int)ComponentTypeId.MouseInput) { }
+        public MouseInput() : base((int)ComponentTypeIds.MouseInput) { }
 
         private const byte CurrentVersion = 1;
 

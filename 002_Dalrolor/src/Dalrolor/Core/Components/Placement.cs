@@ -63,7 +63,7 @@ namespace Dalrolor.Core.Components
         public bool WholeNumbersOnly { get; set; }
 
         public Placement()
-            : base(IdEnum.Placement)
+            : base(ComponentTypeIds.Placement)
         {
             // The setter skips its work when the value is unchanged, so the field must differ from
             // 0 for cos and sin to be computed as 1 and 0.

@@ -10,7 +10,7 @@ namespace Dalrolor.Core.Components
     /// </summary>
     public class PointLightSource : Component
     {
-        public PointLightSource() : base((int)ComponentTypeId.PointLightSource) 
+        public PointLightSource() : base((int)ComponentTypeIds.PointLightSource) 
         {
             Color = Color.White;
             Range = 5; // world units

@@ -14,7 +14,7 @@ namespace Dalrolor.Core.Components
         private List<int> ContainedUniqueIds;
 
         public TransformChildren()
-            : base(IdEnum.TransformChildren)
+            : base(ComponentTypeIds.TransformChildren)
         {
             ContainedUniqueIds = new List<int>();
         }

@@ -15,7 +15,7 @@ namespace Dalrolor.Core.Components
         private const byte CurrentVersion = 1;
 
         public WindSource()
-            : base ((int)ComponentGraph.Main.WindSource)
+            : base ((int)ComponentTypeIds.WindSource)
         {
         }
 
