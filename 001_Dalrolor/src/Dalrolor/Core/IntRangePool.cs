@@ -86,13 +86,13 @@ namespace Dalrolor.Core
             int start = clientRanges[clientIndex].Start;
             int end = clientRanges[clientIndex].End;
             int capacity = clientRanges[clientIndex].Capacity;
-            // The growth test compares a count with Capacity, which is an absolute index. For
-            // example, Start 10, End 12, Capacity 15 and 2 new values gives 4, which is not more
-            // than 15, so no space is made.
-            if (end - start + values.Count > capacity)
+            // End and Capacity are both absolute indices, so the slice grows when the new End
+            // would pass Capacity. For example, Start 10, End 12, Capacity 15 and 4 new values
+            // gives 16, so the slice grows by 1.
+            if (end + values.Count > capacity)
             {
                 int increaseClientRangeBy
-                    = end - start + values.Count - capacity;
+                    = end + values.Count - capacity;
 
                 MoveDataDown(increaseClientRangeBy, clientIndex);
                 
@@ -101,9 +101,11 @@ namespace Dalrolor.Core
                 {
                     clientRanges[i].Start += increaseClientRangeBy;
                     clientRanges[i].End += increaseClientRangeBy;
+                    clientRanges[i].Capacity += increaseClientRangeBy;
                 }
 
                 clientRanges[clientIndex].Capacity += increaseClientRangeBy;
+                nextFree += increaseClientRangeBy;
             }
 
             // Write the new range with the new value

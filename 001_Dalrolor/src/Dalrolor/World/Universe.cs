@@ -59,7 +59,7 @@ namespace Dalrolor.World
         string directory;
         string saveDirectory;
 
-        const string saveDirectoryPrepend = @"..\..\..\..\" ; 
+        const string saveDirectoryPrepend = "../../../../" ; 
 
 
         public static bool IsTopLevelGroupId(int uniqueId)
@@ -359,7 +359,7 @@ namespace Dalrolor.World
 
         public PropertyBagBase Globals
         {
-            get; private set;
+            get { return globalVariables; }
         }
 
         public static Universe Main
