@@ -22,6 +22,25 @@ namespace LudumDareTest2.Tests
         private readonly TimeSpan frame = TimeSpan.FromSeconds(1.0 / 60);
 
         public Board(Game1 game, params string[] lines)
+            : this(game)
+        {
+            int number = nextNumber++;
+            string path = "Level" + number + ".txt";
+            File.WriteAllText(path, string.Join("\n", lines) + "\n");
+            Loader.Load(number);
+            File.Delete(path);
+        }
+
+        /// <summary>
+        /// One of the game's own levels, Level(number).txt.
+        /// </summary>
+        public Board(Game1 game, int number)
+            : this(game)
+        {
+            Loader.Load(number);
+        }
+
+        private Board(Game1 game)
         {
             var camera = new Camera("TheCamera", 800, 600);
             Mouse = new MouseInputSystem(null, camera, game);
@@ -33,12 +52,10 @@ namespace LudumDareTest2.Tests
                 scope.Systems.AddSystem(system);
             }
 
-            int number = nextNumber++;
-            string path = "Level" + number + ".txt";
-            File.WriteAllText(path, string.Join("\n", lines) + "\n");
-            new LevelLoader(Laser, Entanglement).Load(number);
-            File.Delete(path);
+            Loader = new LevelLoader(Laser, Entanglement);
         }
+
+        public LevelLoader Loader { get; private set; }
 
         public MouseInputSystem Mouse { get; private set; }
         public LaserSystem Laser { get; private set; }

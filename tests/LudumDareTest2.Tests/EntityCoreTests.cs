@@ -145,7 +145,7 @@ namespace LudumDareTest2.Tests
                 var data = new MessageData { Int32 = 3 };
                 scope.Entities.SendMessage(12345, Message.SetFlag, ref data, null);
                 Assert.Throws<ArgumentException>(() => scope.Entities.SendMessage(12345, Message.GetFlag, ref data, null));
-                Assert.Equal(1, listener.Events.FindAll(e => e.StartsWith("SetFlag")).Count);
+                Assert.Single(listener.Events.FindAll(e => e.StartsWith("SetFlag")));
             }
         }
     }

@@ -49,6 +49,8 @@ namespace LudumDareTest2.Tests
     {
         public GameFixture()
         {
+            // LevelUI keeps the player's progress in the user's data folder: give the run its own.
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", System.IO.Directory.CreateTempSubdirectory("qe-tests").FullName);
             Worlds.Forget();
             Game = new TestGame();
             Game.RunOneFrame();
