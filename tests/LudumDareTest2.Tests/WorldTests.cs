@@ -117,6 +117,8 @@ namespace LudumDareTest2.Tests
                     Map map = AddMap(universe, folder);
                     saveGame.Position = 0;
                     universe.LoadSavedGame(new BinaryReader(saveGame));
+                    var listener = new ProbeSystem(new[] { ComponentTypeIds.Placement }, new[] { Message.SetFlag });
+                    scope.Systems.AddSystem(listener);
                     map.Regions.ForEach(region => region.Activate(scope.Entities));
 
                     int year, day, hour, minute;
@@ -131,11 +133,8 @@ namespace LudumDareTest2.Tests
                     Assert.Equal(townRoot, scope.Entities.GetEntityByUniqueId(townChild).OwnerUniqueId);
                     Entity farmEntity = scope.Entities.GetEntityByUniqueId(farmRoot);
                     Assert.Equal(map.Regions[1].TopLevelGroundId, farmEntity.OwnerUniqueId);
-
-                    var listener = new ProbeSystem(new[] { ComponentTypeIds.Placement }, new[] { Message.SetFlag });
-                    scope.Systems.AddSystem(listener);
-                    scope.Entities.UndeliveredMessageQueue.AttemptRedeliveryOfMessages(scope.Entities);
-                    Assert.Equal(new[] { "SetFlag 9 to " + farmEntity.LiveId }, listener.Events);
+                    // The saved message reached the farm's entity when its region came back.
+                    Assert.Single(listener.Events, "SetFlag 9 to " + farmEntity.LiveId);
                 }
             });
         }
@@ -177,6 +176,8 @@ namespace LudumDareTest2.Tests
                 using (var scope = new EngineScope())
                 {
                     NewUniverse();
+                    var listener = new ProbeSystem(new[] { ComponentTypeIds.Placement }, new[] { Message.SetFlag });
+                    scope.Systems.AddSystem(listener);
                     var leaf = new EntityTemplate("WorldRegionLeaf", new Component[] { new Placement(), new Common { NameId = 3 } });
                     EntityTemplateManager.AddTemplate(leaf, true);
                     var region = new Region(3);
@@ -195,6 +196,8 @@ namespace LudumDareTest2.Tests
                     Assert.Null(scope.Entities.GetEntityByUniqueId(rootId));
                     Assert.Null(scope.Entities.GetEntityByUniqueId(childId));
                     Assert.Null(scope.Entities.GetEntityByUniqueId(grandChildId));
+                    var data = new MessageData { Int32 = 9 };
+                    scope.Entities.SendMessage(rootId, Message.SetFlag, ref data, null);
 
                     // The child's Common matched the template, so it is not saved: it comes back
                     // from the template as it is now.
@@ -202,6 +205,8 @@ namespace LudumDareTest2.Tests
                     region.Activate(scope.Entities);
 
                     Assert.Equal(region.TopLevelGroundId, scope.Entities.GetEntityByUniqueId(rootId).OwnerUniqueId);
+                    // The message waiting for the root reached it as the region came back.
+                    Assert.Contains("SetFlag 9 to " + scope.Entities.GetEntityByUniqueId(rootId).LiveId, listener.Events);
                     Assert.Equal(new Vector3(5, 0, 7), Get<Placement>(scope.Entities, rootId, ComponentTypeIds.Placement).Position);
                     Assert.Equal(77, Get<Common>(scope.Entities, rootId, ComponentTypeIds.Common).NameId);
                     Assert.True(Get<PropertyBag>(scope.Entities, rootId, ComponentTypeIds.PropertyBag).GetValue(8));

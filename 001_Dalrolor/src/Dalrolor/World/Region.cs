@@ -90,6 +90,7 @@ namespace Dalrolor.World
             Debug.Assert(regionEntitiesTotalSize == (int)(reader.BaseStream.Position - startPosition), "Region is corrupt.");
 
             active = true;
+            em.UndeliveredMessageQueue.AttemptRedeliveryOfMessages(em);
         }
 
         /// <summary>
