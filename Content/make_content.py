@@ -99,15 +99,9 @@ def textures():
         d = dist(x, y, 12, 12)
         return None if d > 11.5 else (150, 150, 165) if d > 10 else (50, 50, 60)
     shape('Textures/Circle', 24, 24, circle)
-    def lock(x, y):  # padlock: grey shackle over a gold body with a dark keyhole
-        if 5 <= x <= 19 and 11 <= y <= 21:
-            return (40, 30, 10) if dist(x, y, 12, 15) < 1.8 or (11.2 < x < 12.8 and 15 < y < 19) else (215, 170, 40)
-        return (170, 170, 180) if y < 12 and 4 < dist(x, y, 12, 10) < 6.5 and y < 11.5 else None
-    shape('Textures/Lock', 24, 24, lock)
-    def logo(x, y):  # two overlapping rings
-        a, b = abs(dist(x, y, 98, 48) - 36) < 5, abs(dist(x, y, 158, 48) - 36) < 5
-        return (255, 255, 255) if a and b else (90, 220, 255) if a else (255, 120, 220) if b else None
-    shape('Textures/Logo', 256, 96, logo, 3)
+    # Lock and logo art is missing: a plain filled square and a blank plate.
+    shape('Textures/Lock', 24, 24, lambda x, y: (170, 170, 180) if 5 <= x <= 19 and 5 <= y <= 19 else None)
+    shape('Textures/Logo', 256, 96, lambda x, y: (128, 128, 128), 1)
     grey('Textures/Perlin', 128, 128, value_noise(128, 4, 1))
     grey('Textures/Noise', 64, 64, value_noise(64, 8, 2))
     grey('Textures/Motion', 64, 64, lambda x, y: .5 + .5 * math.sin(2 * math.pi * (x / 64 + .1 * math.sin(2 * math.pi * y / 64))))
@@ -160,38 +154,20 @@ def sound(name, samples):
     xnb(name, ['SoundEffectReader'], i32(len(fmt)) + fmt + i32(len(pcm)) + pcm
         + i32(0) + i32(n) + i32(n * 1000 // RATE))  # loop start, loop length, duration ms
 
+def tone(name, hz, seconds, volume=.3, fade=True):
+    """One plain sine tone; a looped sound (fade False) gets whole cycles and no fades."""
+    n = int(RATE * seconds)
+    ramp = lambda i: min(1, i / 220, (n - i) / 220) if fade else 1
+    sound(name, [volume * ramp(i) * math.sin(2 * math.pi * hz * i / RATE) for i in range(n)])
+
 def sounds():
-    rnd = random.Random(7)
-    sin, tau = math.sin, 2 * math.pi
-    # Crackle: sparse decaying clicks over a faint hiss, fading out over 1 s.
-    crackle, click = [], 0.0
-    for i in range(RATE):
-        t = i / RATE
-        if rnd.random() < .004:
-            click = rnd.choice((-1, 1)) * (.4 + .5 * rnd.random())
-        click *= .93
-        crackle.append((click + .08 * (rnd.random() - .5)) * min(1, t / .01) * (1 - t) ** .7)
-    sound('Audio/Crackle', crackle)
-    # MadeContact: 1 s steady chord of whole-hertz partials, so it loops seamlessly.
-    sound('Audio/MadeContact', [.25 * sin(tau * 330 * i / RATE) + .12 * sin(tau * 495 * i / RATE)
-                                + .06 * sin(tau * 660 * i / RATE) for i in range(RATE)])
-    # Swoosh: noise through a one-pole low-pass whose cutoff sweeps up and back in 0.3 s.
-    sw, lp, n = [], 0.0, int(RATE * .3)
-    for i in range(n):
-        p = i / n
-        lp += (.02 + .25 * sin(math.pi * p)) * (rnd.random() * 2 - 1 - lp)
-        sw.append(lp * sin(math.pi * p) ** 2)
-    peak = max(map(abs, sw))
-    sound('Audio/Swoosh', [v * .8 / peak for v in sw])
-    # Vibrate: 0.5 s buzz, 60 Hz saw-ish partials with 8 Hz tremolo: whole cycles, seamless loop.
-    n = RATE // 2
-    sound('Audio/Vibrate', [(.5 + .25 * sin(tau * 8 * i / RATE)) * sum(sin(tau * 60 * k * i / RATE) / k for k in range(1, 6)) * .4
-                            for i in range(n)])
-    # Guitar notes: plucked partials, higher ones decaying faster, 1.5 s; quiet enough for 3-note chords.
+    # The sounds are missing: each is one plain tone of its length; the guitar notes at their pitch.
+    tone('Audio/Crackle', 220, 1)
+    tone('Audio/MadeContact', 330, 1, fade=False)  # looped
+    tone('Audio/Swoosh', 440, .3)
+    tone('Audio/Vibrate', 60, .5, fade=False)  # looped
     for note, fr in zip('CDEFGAB', (261.63, 293.66, 329.63, 349.23, 392.00, 440.00, 493.88)):
-        sound('Audio/Guitar/' + note,
-              [min(1, i / 80) * sum(.2 / k * sin(tau * k * fr * i / RATE) * math.exp(-(2 + 1.5 * k) * i / RATE)
-                                    for k in range(1, 6)) for i in range(int(RATE * 1.5))])
+        tone('Audio/Guitar/' + note, fr, 1.5, .2)  # quiet enough for 3-note chords
 
 # ---------------------------------------------------------------- effects (MGFX v10, GLSL)
 # Parameter: (name, class, type, rows, cols). class 0 scalar 1 vector 2 matrix 3 object; type 3 float 7 texture2D.
