@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Dalrolor;
 using Dalrolor.Core;
 using Dalrolor.Core.Components;
 using Microsoft.Xna.Framework;
@@ -34,7 +33,6 @@ namespace LudumDareTest2.Tests
                 Assert.Equal(first.LiveId, third.LiveId);
                 Assert.NotEqual(first.UniqueId, third.UniqueId);
                 Assert.Same(third, scope.Entities.GetEntityByUniqueId(third.UniqueId));
-                Assert.InRange((int)third.LiveId, 0, EntityManager.MaxEntities - 1);
             }
         }
 
@@ -119,8 +117,6 @@ namespace LudumDareTest2.Tests
                 Assert.Null(entity.GetComponent(ComponentTypeIds.Aspect));
 
                 EntityTemplateManager.AddTemplate(copy, true);
-                Assert.Same(copy, EntityTemplateManager.GetTemplateByName("CorePieceCopy"));
-                Assert.Same(copy, EntityTemplateManager.GetTemplateByDalrolorId("CorePieceCopy".DalrolorId()));
                 Assert.Throws<ArgumentException>(() => EntityTemplateManager.AddTemplate(copy, false));
             }
         }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Dalrolor;
 using Dalrolor.Core;
@@ -42,43 +41,29 @@ namespace LudumDareTest2.Tests
             Assert.Equal("InGame", State);
         }
 
-        private static List<int> LevelPieces()
-        {
-            var liveIds = new List<int>();
-            EntityManager.Main.EnumerateEntitiesOwnedBy(Game1.LevelObjectOwner, liveIds, EntityEnumeration.Shallow);
-            return liveIds;
-        }
-
         private static int PartitionSize(EntitySystem system)
         {
             return (int)typeof(EntitySystem).GetField("partitionIndex", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(system);
-        }
-
-        private static Entity PieceAt(int x, int y)
-        {
-            return LevelPieces().Select(EntityManager.Main.GetEntityByLiveId)
-                .Single(e => Board.Placement(e).Position == new Vector3(x, y, 0));
         }
 
         [Fact]
         public void OpeningALevelMakesEveryMapCharacterALivePieceAndClosingFreesThem()
         {
             Play(1);
-            var level1 = LevelFile.Read(1);
-            List<int> pieces = LevelPieces();
-            Assert.Equal(level1.Cells.Count, pieces.Count);
+            // Level1.txt: 33 pieces, one of them a mirror, none entangled.
+            List<int> pieces = Board.Pieces();
+            Assert.Equal(33, pieces.Count);
             var systems = SystemManager.Main.EnumerateSystems();
-            Assert.Equal(pieces.Count, PartitionSize(systems.OfType<RenderSystem>().Single()));
-            Assert.Equal(pieces.Count, PartitionSize(systems.OfType<LaserSystem>().Single()));
-            Assert.Equal(pieces.Count, PartitionSize(systems.OfType<WinningSystem>().Single()));
-            Assert.Equal(level1.Cells.Count(c => c.Template == "Mirror" || c.Template == "LaserFilter"),
-                PartitionSize(systems.OfType<MouseInputSystem>().Single()));
-            Assert.Equal(level1.Entangled.Count, PartitionSize(systems.OfType<EntanglementSystem>().Single()));
+            Assert.Equal(33, PartitionSize(systems.OfType<RenderSystem>().Single()));
+            Assert.Equal(33, PartitionSize(systems.OfType<LaserSystem>().Single()));
+            Assert.Equal(33, PartitionSize(systems.OfType<WinningSystem>().Single()));
+            Assert.Equal(1, PartitionSize(systems.OfType<MouseInputSystem>().Single()));
+            Assert.Equal(0, PartitionSize(systems.OfType<EntanglementSystem>().Single()));
 
             var uniqueIds = pieces.Select(id => EntityManager.Main.GetEntityByLiveId(id).UniqueId).ToList();
             Play(2);
             Assert.All(uniqueIds, id => Assert.Null(EntityManager.Main.GetEntityByUniqueId(id)));
-            Assert.Equal(LevelFile.Read(2).Cells.Count, LevelPieces().Count);
+            Assert.Equal(49, Board.Pieces().Count);
         }
 
         private void RunUntil(string state, float seconds = 10)
@@ -93,20 +78,23 @@ namespace LudumDareTest2.Tests
         [Fact]
         public void LightingEveryReceptorWinsTheLevelAndTheLastOneEndsOnTheTitle()
         {
+            var levelUI = game.Get<LevelUI>("levelUI");
+            Board.Set(levelUI, "successfulLevel", 0);
             Play(1);
-            // Level 1's mirror turned to face up sends the beam into the receptor above it.
-            Board.Placement(PieceAt(6, 4)).IntegerOrientation = 3;
-            game.Run(0.9f);
+            game.MakeMoves(LevelTests.Solutions[0]);
+            // The receptor must keep its light for a second.
             Assert.Equal("InGame", State);
-            RunUntil("Closing", 0.3f);
-            Assert.True(game.Get<LevelUI>("levelUI").SuccessfulLevel >= 1);
+            RunUntil("Closing", 1.5f);
+            Assert.Equal(1, levelUI.SuccessfulLevel);
             RunUntil("InGame");
             Assert.Equal(2, Level);
 
             Play(Game1.NumberOfLevels);
-            game.Get<WinningSystem>("winningSystem").Won = true;
+            Assert.False(game.Get<bool>("showWinningMessage"));
+            game.MakeMoves(LevelTests.Solutions[Game1.NumberOfLevels - 1]);
             RunUntil("Title");
             Assert.True(game.Get<bool>("showWinningMessage"));
+            Assert.Equal(Game1.NumberOfLevels, levelUI.SuccessfulLevel);
         }
 
         [Fact]
@@ -169,58 +157,6 @@ namespace LudumDareTest2.Tests
         public IEnumerable<T> OrderTestCases<T>(IEnumerable<T> testCases) where T : Xunit.Abstractions.ITestCase
         {
             return testCases.OrderBy(t => t.TestMethod.Method.Name);
-        }
-    }
-
-    /// <summary>
-    /// A level file read the way the level format is written: legend, entanglements, map.
-    /// </summary>
-    class LevelFile
-    {
-        public class Cell
-        {
-            public char Char;
-            public int X, Y;
-            public string Template;
-            public string Direction;
-            public string Colour;
-        }
-
-        public string Name;
-        public List<Cell> Cells = new List<Cell>();
-        public HashSet<char> Entangled = new HashSet<char>();
-        public List<string[]> Links = new List<string[]>();
-
-        public static LevelFile Read(int number)
-        {
-            var file = new LevelFile();
-            var lines = File.ReadAllLines("Level" + number + ".txt");
-            file.Name = lines[0];
-            var legend = new Dictionary<char, string[]>();
-            int i = 1;
-            for (; lines[i].Length > 0; i++)
-            {
-                legend[lines[i][0]] = lines[i].Substring(2).Split(' ');
-            }
-            for (i++; lines[i].Length > 0; i++)
-            {
-                string[] parts = lines[i].Split(' ');
-                file.Links.Add(parts);
-                file.Entangled.Add(parts[1][0]);
-                file.Entangled.Add(parts[2][0]);
-            }
-            for (int y = 0; ++i < lines.Length; y++)
-            {
-                for (int x = 0; x < lines[i].Length; x++)
-                {
-                    if (lines[i][x] == ' ')
-                        continue;
-                    string[] l = legend[lines[i][x]];
-                    file.Cells.Add(new Cell { Char = lines[i][x], X = x, Y = y, Template = l[0],
-                        Direction = l.Length > 1 ? l[1] : "Right", Colour = l.Length > 2 ? l[2] : "RGB" });
-                }
-            }
-            return file;
         }
     }
 }

@@ -3,7 +3,7 @@ using Xunit;
 namespace LudumDareTest2.Tests
 {
     /// <summary>
-    /// The beam rules of LaserSystem, on boards loaded through LevelLoader.
+    /// The beam rules of LaserSystem, on boards the game loads and runs.
     /// </summary>
     [Collection("Game")]
     public class LaserTests
@@ -18,7 +18,7 @@ namespace LudumDareTest2.Tests
         private Board Load(params string[] lines)
         {
             var board = new Board(fixture.Game, lines);
-            board.Laser.ProcessEntities();
+            fixture.Game.Step();
             return board;
         }
 

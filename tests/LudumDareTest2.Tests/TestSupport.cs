@@ -2,10 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using Dalrolor;
 using Dalrolor.Core;
+using Dalrolor.Core.Components;
 using Dalrolor.World;
 using LudumDareTest2;
+using LudumDareTest2.Systems;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
 using Xunit;
 
 // The engine keeps its managers in statics (EntityManager.Main, SystemManager.Main, Universe.Main),
@@ -40,6 +44,65 @@ namespace LudumDareTest2.Tests
         {
             return (T)typeof(Game1).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(this);
         }
+
+        /// <summary>
+        /// The mouse the next frames see; HandMouse gives it to the game's MouseInputSystem.
+        /// </summary>
+        public MouseState Mouse { get; set; }
+
+        /// <summary>
+        /// One frame of the game with the mouse at pixel (x, y).
+        /// </summary>
+        public void Frame(int x, int y, bool pressed)
+        {
+            Mouse = new MouseState(x, y, 0, pressed ? ButtonState.Pressed : ButtonState.Released,
+                ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released);
+            Step();
+        }
+
+        /// <summary>
+        /// The player's moves: "x,y" clicks the piece in that cell (and waits for its turn),
+        /// "x,y>u,v" presses on it, moves to the middle of cell (u, v) and lets go.
+        /// </summary>
+        public void MakeMoves(string moves)
+        {
+            foreach (string move in moves.Split(' '))
+            {
+                int[] cells = move.Split(',', '>').Select(int.Parse).ToArray();
+                Frame(32 * cells[0] + 16, 32 * cells[1] + 16, true);
+                if (cells.Length == 4)
+                    Frame(32 * cells[2] + 16, 32 * cells[3] + 16, true);
+                Frame(32 * cells[cells.Length - 2] + 16, 32 * cells[cells.Length - 1] + 16, false);
+                for (int i = 0; cells.Length == 2 && i < 30; i++)
+                {
+                    Frame(0, 0, false);
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// A script the game runs in Update after MouseInputSystem has read the real mouse and before
+    /// it acts on it: it hands the system the test's mouse instead.
+    /// </summary>
+    class HandMouse : IEntityScript
+    {
+        private readonly TestGame game;
+
+        public HandMouse(TestGame game)
+        {
+            this.game = game;
+        }
+
+        public ScriptFlags ScriptFlags { get { return ScriptFlags.InvokeOnUpdate; } }
+
+        public void Update(Entity e, GameTime gameTime)
+        {
+            typeof(MouseInputSystem).GetField("currentMouseState", BindingFlags.NonPublic | BindingFlags.Instance)
+                .SetValue(game.Get<MouseInputSystem>("mouseInputSystem"), game.Mouse);
+        }
+
+        public int SendMessage(Entity target, Message message, ref MessageData data, object sender) { return 0; }
     }
 
     /// <summary>
@@ -54,6 +117,9 @@ namespace LudumDareTest2.Tests
             Worlds.Forget();
             Game = new TestGame();
             Game.RunOneFrame();
+            EntityManager.Main.Scripts.RegisterScript("HandMouse".DalrolorId(), new HandMouse(Game));
+            Entity hand = EntityManager.Main.AllocateForGeneratedContent(new EntityTemplate("HandMouse", new Component[0]), Game1.UIObjectObject);
+            hand.SendMessage(Message.AddScript, "HandMouse".DalrolorId(), null);
         }
 
         public TestGame Game { get; private set; }
