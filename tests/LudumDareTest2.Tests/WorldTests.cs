@@ -309,6 +309,30 @@ namespace LudumDareTest2.Tests
         }
 
         [Fact]
+        public void RegionMapLeavesOutTilesPastItsWholeChunks()
+        {
+            // 20 by 20 tiles in chunks of 16: one whole chunk, and the last four columns and rows
+            // fall in none.
+            var tiles = new Dalrolor.Map.ByteMap { XDimension = 20, YDimension = 20, Data = new byte[400] };
+            tiles.Data[15 + 15 * 20] = 3;
+            tiles.Data[16] = 5;
+            var regions = new Dalrolor.Map.RegionMap(tiles, 16);
+            Assert.Equal((1UL << 0) | (1UL << 3), regions.GetRegionMaskFor(new Rectangle(0, 0, 20, 20)));
+        }
+
+        [Fact]
+        public void RemovingAnIntTakesOnlyItsFirstMatch()
+        {
+            var pool = new IntRangePool();
+            int client = pool.AllocateClientIndex(4);
+            pool.AddIntForClient(client, new List<int> { 7, 8, 7, 9 });
+            pool.RemoveIntForClient(client, 7);
+            var ints = new List<int>();
+            pool.CopyIntsIntoListForClient(client, ints);
+            Assert.Equal(new[] { 8, 7, 9 }, ints);
+        }
+
+        [Fact]
         public void AGrowingClientKeepsItsNeighboursInts()
         {
             var pool = new IntRangePool();

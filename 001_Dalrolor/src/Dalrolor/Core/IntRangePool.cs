@@ -135,7 +135,7 @@ namespace Dalrolor.Core
                     masterList[i - 1] = masterList[i];
                 }
 
-                if (masterList[i] == value)
+                if (!foundValue && masterList[i] == value)
                 {
                     //Found the value, decrease end by one
                     clientRanges[clientIndex].End--;

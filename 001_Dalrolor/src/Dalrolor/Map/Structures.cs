@@ -86,16 +86,16 @@ namespace Dalrolor.Map
 
             int xMax = coverage.Right;
             // Rounds the exclusive right edge up to whole chunks. Right 33 with ChunkSize 16 gives
-            // 3, so chunk 2 is covered.
-            xMax = (xMax + (ChunkSize - 1)) / ChunkSize;
+            // 3, so chunk 2 is covered. Trailing tiles past the last whole chunk are left out.
+            xMax = System.Math.Min((xMax + (ChunkSize - 1)) / ChunkSize, chunkXDimension);
 
             int yMax = coverage.Bottom;
-            yMax = (yMax + (ChunkSize - 1)) / ChunkSize;
+            yMax = System.Math.Min((yMax + (ChunkSize - 1)) / ChunkSize, chunkYDimension);
 
             ulong result = 0UL;
 
-            // There is no clamping, so the rectangle must lie inside the map or the index runs out
-            // of range.
+            // Only the far edge is kept to the whole chunks, so the rectangle must lie inside the
+            // map or the index runs out of range.
             for (int x = xMin; x < xMax; x++)
             {
                 for (int y = yMin; y < yMax; y++)
@@ -120,10 +120,10 @@ namespace Dalrolor.Map
             yMin /= ChunkSize;
 
             int xMax = coverage.Right;
-            xMax = (xMax + (ChunkSize - 1)) / ChunkSize;
+            xMax = System.Math.Min((xMax + (ChunkSize - 1)) / ChunkSize, chunkXDimension);
 
             int yMax = coverage.Bottom;
-            yMax = (yMax + (ChunkSize - 1)) / ChunkSize;
+            yMax = System.Math.Min((yMax + (ChunkSize - 1)) / ChunkSize, chunkYDimension);
 
             for (int x = xMin; x < xMax; x++)
             {

@@ -81,20 +81,22 @@ namespace Dalrolor.Core
             int end = clientRanges[clientIndex].End;
             int capacity = clientRanges[clientIndex].Capacity;
 
-            if (end - begin + values.Count > capacity)
+            if (end + values.Count > capacity)
             {
-                int expandBy = end - begin + values.Count - capacity;
+                int expandBy = end + values.Count - capacity;
                 MoveDataDown(expandBy, clientIndex);
 
-                // After the data moves, the Start and End of later clients must move by the same
-                // amount, or they would point at stale slots.
+                // After the data moves, the Start, End and Capacity of later clients must move by the
+                // same amount, or they would point at stale slots.
                 for (int i = clientIndex + 1; i < numClients; ++i)
                 {
                     clientRanges[i].Start = clientRanges[i].Start + expandBy;
                     clientRanges[i].End = clientRanges[i].End + expandBy;
+                    clientRanges[i].Capacity = clientRanges[i].Capacity + expandBy;
                 }
 
                 clientRanges[clientIndex].Capacity = clientRanges[clientIndex].Capacity + expandBy;
+                nextFree = nextFree + expandBy;
             }
 
             int write_index = end;
@@ -123,7 +125,7 @@ namespace Dalrolor.Core
                     masterList[i - 1] = masterList[i];
                 }
 
-                if (masterList[i] == value)
+                if (!squishDown && masterList[i] == value)
                 {
                     clientRanges[clientIndex].End = clientRanges[clientIndex].End - 1;
                     squishDown = true;

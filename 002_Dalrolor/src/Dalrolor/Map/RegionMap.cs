@@ -40,7 +40,7 @@ namespace Dalrolor.Map
         /// <summary>
         /// ORs the masks of every chunk the rectangle touches. The start floors and the end rounds
         /// up, so partly covered chunks count: ChunkSize 16, X 20, width 30 gives chunk columns 1
-        /// to 3.
+        /// to 3. Trailing tiles past the last whole chunk are left out.
         /// </summary>
         public ulong GetRegionMaskFor(Rectangle coverage)
         {
@@ -53,10 +53,10 @@ namespace Dalrolor.Map
             gridY0 /= ChunkSize;
 
             int gridX1 = coverage.Right;
-            gridX1 = (gridX1 + ChunkSize - 1) / ChunkSize;
+            gridX1 = System.Math.Min((gridX1 + ChunkSize - 1) / ChunkSize, gridWidth);
 
             int gridY1 = coverage.Bottom;
-            gridY1 = (gridY1 + ChunkSize - 1) / ChunkSize;
+            gridY1 = System.Math.Min((gridY1 + ChunkSize - 1) / ChunkSize, gridHeight);
 
             ulong index = 0;
             for (int gridX = gridX0; gridX < gridX1; ++gridX)
@@ -85,10 +85,10 @@ namespace Dalrolor.Map
             gridY0 /= ChunkSize;
 
             int gridX1 = coverage.Right;
-            gridX1 = (gridX1 + ChunkSize - 1) / ChunkSize;
+            gridX1 = System.Math.Min((gridX1 + ChunkSize - 1) / ChunkSize, gridWidth);
 
             int gridY1 = coverage.Bottom;
-            gridY1 = (gridY1 + ChunkSize - 1) / ChunkSize;
+            gridY1 = System.Math.Min((gridY1 + ChunkSize - 1) / ChunkSize, gridHeight);
 
             for (int gridX = gridX0; gridX < gridX1; ++gridX)
             {
