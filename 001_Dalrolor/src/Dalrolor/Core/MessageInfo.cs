@@ -7,16 +7,16 @@ namespace Dalrolor.Core
         static MessageInfo()
         {
             // One entry per message. Messages not listed here keep the zero flag value.
-            flags = new MessageFlags[(int)Message.Count];
+            flags = new MessageFlags[(int)Message.MaxMessageTypes];
 
-            flags[(int)Message.Collision] = MessageFlags.Persistable;
-            flags[(int)Message.Emit] = MessageFlags.Persistable;
-            flags[(int)Message.InputBegin] = MessageFlags.Persistable;
-            flags[(int)Message.InputEnd] = MessageFlags.Persistable;
+            flags[(int)Message.AddItemToInventory] = MessageFlags.Persistable;
+            flags[(int)Message.SetVisible] = MessageFlags.Persistable;
+            flags[(int)Message.AddTopic] = MessageFlags.Persistable;
+            flags[(int)Message.SetFlag] = MessageFlags.Persistable;
         }
 
         /// <summary>
-        /// The message must be below Message.Count, or the array lookup throws.
+        /// The message must be below Message.MaxMessageTypes, or the array lookup throws.
         /// </summary>
         public static MessageFlags GetFlagsFor(Message message)
         {

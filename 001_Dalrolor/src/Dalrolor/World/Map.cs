@@ -50,10 +50,11 @@ namespace Dalrolor.World
         {
             this.path = path;
             Regions.Clear();
+            idToRegion.Clear();
 
             // Read in the regions. The text file indicates the base offset for each region.
-            Stream regionFile = File.OpenRead(Path.Combine(path, "Regions.txt"));
-            var streamReader = new StreamReader(regionFile);
+            using Stream regionFile = File.OpenRead(Path.Combine(path, "Regions.txt"));
+            using var streamReader = new StreamReader(regionFile);
             string result = null;
             List<string> folders = new List<string>();
             List<int> offsets = new List<int>();

@@ -63,13 +63,13 @@ namespace Dalrolor.World
         public void LoadStaticContent(string path)
         {
             this.path = path;
-            // Regions is cleared so reloading doesn't duplicate it. idToRegion is not cleared, so
-            // an id loaded again is overwritten.
+            // Regions and idToRegion are cleared so reloading keeps only the new list.
             this.Regions.Clear();
+            this.idToRegion.Clear();
 
             {
-                var file = File.OpenRead(Path.Combine(path, "Regions.txt"));
-                var reader = new StreamReader(file);
+                using var file = File.OpenRead(Path.Combine(path, "Regions.txt"));
+                using var reader = new StreamReader(file);
                 string line = null;
                 List<string> regionFileNames = new List<string>();
                 List<int> regionColors = new List<int>();

@@ -119,11 +119,11 @@ namespace Dalrolor.Core.Components
         }
 
         /// <summary>
-        /// This is true only when both lists are non-empty.
+        /// This is true when either list is non-empty.
         /// </summary>
         public override bool IsDifferent(Entity entity, Component template)
         {
-            return ActiveWordTriggers.Count != 0 && UsedWordTriggers.Count != 0;
+            return ActiveWordTriggers.Count != 0 || UsedWordTriggers.Count != 0;
         }
 
         public override void ApplyFromTemplate(Component template)
