@@ -2,6 +2,7 @@
 // ship. It holds only the members LevelUI calls. A container is a real folder in the user's data
 // folder (Environment.SpecialFolder.LocalApplicationData, so $XDG_DATA_HOME or ~/.local/share on
 // Linux): SavedGames/<container name>/. Every Begin call completes at once, on the caller's thread.
+// One container is open at a time: opening another before the first is disposed throws.
 using System;
 using System.IO;
 using System.Threading;
@@ -61,12 +62,16 @@ namespace Microsoft.Xna.Framework.Storage
 
     public sealed class StorageContainer : IDisposable
     {
+        private static bool anyOpen;
         private readonly string folder;
 
         internal StorageContainer(string folder)
         {
+            if (anyOpen)
+                throw new InvalidOperationException("Another storage container is still open.");
             this.folder = folder;
             Directory.CreateDirectory(folder);
+            anyOpen = true;
         }
 
         public Stream OpenFile(string file, FileMode fileMode)
@@ -76,6 +81,7 @@ namespace Microsoft.Xna.Framework.Storage
 
         public void Dispose()
         {
+            anyOpen = false;
         }
     }
 }

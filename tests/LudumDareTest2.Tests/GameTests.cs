@@ -58,6 +58,10 @@ namespace LudumDareTest2.Tests
             Assert.Equal(33, PartitionSize(systems.OfType<WinningSystem>().Single()));
             Assert.Equal(1, PartitionSize(systems.OfType<MouseInputSystem>().Single()));
             Assert.Equal(0, PartitionSize(systems.OfType<EntanglementSystem>().Single()));
+            // The camera's culling box is the 800 by 600 pixel box it shows, half a pixel in.
+            BoundingBox box = game.Get<Camera>("camera").BoundingBox;
+            Assert.InRange(Vector3.Distance(new Vector3(0.5f, 0.5f, -1), box.Min), 0, 0.001f);
+            Assert.InRange(Vector3.Distance(new Vector3(800.5f, 600.5f, 0), box.Max), 0, 0.001f);
 
             var uniqueIds = pieces.Select(id => EntityManager.Main.GetEntityByLiveId(id).UniqueId).ToList();
             Play(2);
@@ -105,6 +109,7 @@ namespace LudumDareTest2.Tests
                 game.OpenToLevel(Game1.NumberOfLevels + 1);
                 RunUntil("Title");
             }
+            // The game started with no save to load, and its save is still written.
             var levelUI = game.Get<LevelUI>("levelUI");
             levelUI.SetSuccessfulLevel(3);
             int solved = levelUI.SuccessfulLevel;

@@ -58,12 +58,13 @@ namespace LudumDareTest2 {
 
         private void OnOpenContainerDone(IAsyncResult asyncResult) {
             try {
-                StorageContainer container = this.device.EndOpenContainer(asyncResult);
-                // FileMode.Open throws when no save exists yet; the empty catch leaves progress at
-                // 0.
+                // FileMode.Open throws when no save exists yet; the empty catch leaves progress as
+                // it was, and the container is disposed either way.
+                using (StorageContainer container = this.device.EndOpenContainer(asyncResult))
                 using (Stream stream = container.OpenFile(SaveFile, FileMode.Open)) {
                     BinaryReader reader = new BinaryReader(stream);
-                    this.successfulLevel = reader.ReadInt32();
+                    // A level completed before the load finished is kept.
+                    this.successfulLevel = Math.Max(this.successfulLevel, reader.ReadInt32());
                 }
             } catch {
             }
@@ -72,9 +73,9 @@ namespace LudumDareTest2 {
 
         private void OnSaveContainerDone(IAsyncResult asyncResult) {
             try {
-                StorageContainer container = this.device.EndOpenContainer(asyncResult);
                 // FileMode.Create replaces any earlier save, so the file only ever holds one
                 // Int32.
+                using (StorageContainer container = this.device.EndOpenContainer(asyncResult))
                 using (Stream stream = container.OpenFile(SaveFile, FileMode.Create)) {
                     BinaryWriter writer = new BinaryWriter(stream);
                     writer.Write(this.successfulLevel);

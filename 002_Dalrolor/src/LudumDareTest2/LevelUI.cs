@@ -64,16 +64,15 @@ namespace LudumDareTest2
         {
             try
             {
-                StorageContainer container = device.EndOpenContainer(asyncResult);
-
-                // A missing or unreadable save ends up in the empty catch, and progress stays at
-                // 0.
+                // A missing or unreadable save ends up in the empty catch, and progress keeps its
+                // value. The container is disposed either way, so later saves can open it.
+                using (StorageContainer container = device.EndOpenContainer(asyncResult))
                 using (Stream stream = container.OpenFile(LevelUI.SaveFile, FileMode.Open))
                 {
                     BinaryReader reader = new BinaryReader(stream);
-                    this.successfulLevel = reader.ReadInt32();
+                    // A level completed before the load finished is kept.
+                    this.successfulLevel = Math.Max(this.successfulLevel, reader.ReadInt32());
                 }
-                container.Dispose();
             }
             catch (Exception)
             {
@@ -85,14 +84,12 @@ namespace LudumDareTest2
         {
             try
             {
-                StorageContainer container = device.EndOpenContainer(asyncResult);
-
+                using (StorageContainer container = device.EndOpenContainer(asyncResult))
                 using (Stream stream = container.OpenFile(LevelUI.SaveFile, FileMode.Create))
                 {
                     BinaryWriter writer = new BinaryWriter(stream);
                     writer.Write(this.successfulLevel);
                 }
-                container.Dispose();
             }
             catch (Exception)
             {
