@@ -76,6 +76,8 @@ namespace LudumDareTest2
 			clone.View = this.View;
 			clone.Projection = this.Projection;
 			clone.Zoom = this.Zoom;
+			clone.Scale = this.Scale;
+			clone.BoundingBox = this.BoundingBox;
 			// Copies into the clone's own arrays and builds a new frustum, so updating one camera
 			// never changes the other's corners.
 			this.FrustumCornersVS.CopyTo( clone.frustumCornersVS, 0 );
@@ -118,8 +120,9 @@ namespace LudumDareTest2
 			{
 				Vector3 directionNormal = Vector3.Normalize( this.frustumCornerWorker[i + 4] - this.frustumCornerWorker[i] );
 
-				// Do planar intersections with -Y
-				float t1 = -( this.frustumCornerWorker[i].Y - this.MinMaxHeight.X ) / directionNormal.Y;
+				// Do planar intersections with -Y. An edge parallel to the planes (identity view,
+				// orthographic projection) meets neither, so its own near and far ends stand in.
+				float t1 = directionNormal.Y == 0 ? 0 : -( this.frustumCornerWorker[i].Y - this.MinMaxHeight.X ) / directionNormal.Y;
 				Vector3 intersection1 = this.frustumCornerWorker[i] + directionNormal * t1;
 
 				intersectionMin = Vector3.Min( intersectionMin, intersection1 );
@@ -129,7 +132,7 @@ namespace LudumDareTest2
 				this.BoundingCorners[i * 2] = intersection1;
 
 				// Do planar intersections with +Y
-				float t2 = -( this.frustumCornerWorker[i].Y - ( this.MinMaxHeight.Y + LudumDareTest2.Camera.HeightOfWorldBoundingBox ) ) / directionNormal.Y;
+				float t2 = directionNormal.Y == 0 ? Vector3.Distance( this.frustumCornerWorker[i + 4], this.frustumCornerWorker[i] ) : -( this.frustumCornerWorker[i].Y - ( this.MinMaxHeight.Y + LudumDareTest2.Camera.HeightOfWorldBoundingBox ) ) / directionNormal.Y;
 				Vector3 intersection2 = this.frustumCornerWorker[i] + directionNormal * t2;
 				
 				intersectionMin = Vector3.Min( intersectionMin, intersection2 );

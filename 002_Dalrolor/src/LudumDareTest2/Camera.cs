@@ -79,6 +79,8 @@ namespace LudumDareTest2
             result.View = View;
             result.Projection = Projection;
             result.Zoom = Zoom;
+            result.Scale = Scale;
+            result.BoundingBox = BoundingBox;
             FrustumCornersVS.CopyTo(result.frustumCornersVS, 0);
             BoundingCorners.CopyTo(result.BoundingCorners, 0);
             result.BoundingFrustum = new BoundingFrustum(BoundingFrustum.Matrix);
@@ -113,8 +115,10 @@ namespace LudumDareTest2
                 // corner with its far corner.
                 Vector3 direction = Vector3.Normalize(frustumCornerWorker[i + 4] - frustumCornerWorker[i]);
 
-                // see where this ray intersects with the minimum height's Y plane
-                float planeRelative = -(frustumCornerWorker[i].Y - MinMaxHeight.X) / direction.Y;
+                // see where this ray intersects with the minimum height's Y plane. A ray parallel
+                // to the planes (identity view, orthographic projection) meets neither, so its own
+                // near and far ends stand for the two hits.
+                float planeRelative = direction.Y == 0 ? 0 : -(frustumCornerWorker[i].Y - MinMaxHeight.X) / direction.Y;
                 Vector3 point = frustumCornerWorker[i] + (direction * planeRelative);
                 min = Vector3.Min(min, point);
                 max = Vector3.Max(max, point);
@@ -124,7 +128,7 @@ namespace LudumDareTest2
 
                 var boxHeight = MinMaxHeight.Y + HeightOfWorldBoundingBox;
                 // see where the ray intersects with the max box
-                planeRelative = -(frustumCornerWorker[i].Y - boxHeight) / direction.Y;
+                planeRelative = direction.Y == 0 ? Vector3.Distance(frustumCornerWorker[i + 4], frustumCornerWorker[i]) : -(frustumCornerWorker[i].Y - boxHeight) / direction.Y;
                 point = frustumCornerWorker[i] + (direction * planeRelative);
                 min = Vector3.Min(min, point);
                 max = Vector3.Max(max, point);
