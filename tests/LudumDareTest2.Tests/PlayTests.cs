@@ -56,7 +56,7 @@ namespace LudumDareTest2.Tests
         public void EntangledPartnersFollowWhicheverEndIsMovedOrTurned()
         {
             using (var board = new Board(game, "Entangle", "a Mirror Right", "b Mirror Right", "c LaserFilter Right", "d LaserFilter Right", "",
-                "Entangle a b Orientation 1 Position HVF", "Entangle c d Position HFV", "",
+                "Entangle a b Orientation 1 Position HVF", "Entangle c d Position HF V", "",
                 "a      b", "c", "", "", "", "       d"))
             {
                 Entity a = board.At(0, 0), b = board.At(7, 0), c = board.At(0, 1), d = board.At(7, 5);

@@ -205,6 +205,9 @@ namespace LudumDareTest2
                         {
                             i++;
                             string position = components[i];//H (and/or V)
+                            // The codes may also follow as separate tokens: "Position HF V".
+                            while (i + 1 < components.Length && (components[i + 1].StartsWith("H") || components[i + 1].StartsWith("V")))
+                                position += components[++i];
 
                             if (position.Contains("H"))
                             {

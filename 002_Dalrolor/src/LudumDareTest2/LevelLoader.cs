@@ -159,6 +159,9 @@ namespace LudumDareTest2
                         {
                             i++;
                             string arg = parts[i];
+                            // The codes may also follow as separate tokens: "Position HF V".
+                            while (i + 1 < parts.Length && (parts[i + 1].StartsWith("H") || parts[i + 1].StartsWith("V")))
+                                arg += parts[++i];
 
                             if (arg.Contains("H"))
                             {
