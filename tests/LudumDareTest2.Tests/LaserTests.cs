@@ -1,3 +1,5 @@
+using System.Threading;
+using LudumDareTest2.Systems;
 using Xunit;
 
 namespace LudumDareTest2.Tests
@@ -35,6 +37,20 @@ namespace LudumDareTest2.Tests
                 Assert.Equal(expected == "up", board.Lit(2, 0));
                 Assert.Equal(expected == "down", board.Lit(2, 2));
                 Assert.Equal(expected == "on", board.Lit(4, 1));
+            }
+        }
+
+        [Fact]
+        public void BeamInAClosedLoopOfMirrorsIsTracedOnce()
+        {
+            // The beam passes straight through the back of A; then B, C, D and A turn it round and
+            // round.
+            using (var board = new Board(fixture.Game, "Loop", "L Laser Right", "A Mirror Down", "B Mirror Left",
+                "C Mirror Up", "D Mirror Right", "", "", "LA  B", "", "", " D  C"))
+            {
+                var trace = new Thread(() => fixture.Game.Get<LaserSystem>("laserSystem").ProcessEntities()) { IsBackground = true };
+                trace.Start();
+                Assert.True(trace.Join(10000));
             }
         }
 

@@ -72,6 +72,7 @@ namespace LudumDareTest2.Systems
         private List<int> bannedLiveIds = new List<int>();
         public Rectangle Grid { get; set; }
         private List<int> laserSourceIndices = new List<int>();
+        private HashSet<int> tracedSteps = new HashSet<int>();
         private Camera camera;
         private Game game;
         private IComponentMapper<Placement> placementComponents;
@@ -216,7 +217,10 @@ namespace LudumDareTest2.Systems
                 Point direction = placement.GetOrientationPoint();
                 Color laserColor = laserComponents.GetComponentFor(prevEntity).Color;
                 bool done = false;
-                while (!done)
+                // A beam back in a cell it already left the same way runs a closed loop of
+                // mirrors, which is traced once.
+                tracedSteps.Clear();
+                while (!done && tracedSteps.Add(((xInitial + yInitial * Grid.Width) * 3 + direction.X + 1) * 3 + direction.Y + 1))
                 {
                     done = true;
                     AddLaserSegment(xInitial, yInitial,

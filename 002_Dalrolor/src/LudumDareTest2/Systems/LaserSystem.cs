@@ -23,6 +23,7 @@ namespace LudumDareTest2.Systems
         int[] gridLiveIds = new int[1];
         List<int> bannedLiveIds = new List<int>();
         List<int> laserSourceIndices = new List<int>();
+        HashSet<int> tracedSteps = new HashSet<int>();
 
         /// <summary>
         /// Quad corner offsets per direction, four vectors per direction: +X, -X, -Y, +Y.
@@ -117,8 +118,8 @@ namespace LudumDareTest2.Systems
 
         void AssignToGridAndConsiderOverlap(int x, int y, int liveId)
         {
-            // The cell is clamped into range because the caller can pass Width or Height, which
-            // would otherwise index past the row or past the array.
+            // The cell is clamped into range, so an off-grid piece never indexes past the row or
+            // past the array.
             if (x < 0)
                 x = 0;
             else if (x >= Grid.Width)
@@ -194,12 +195,12 @@ namespace LudumDareTest2.Systems
                 if (x < 0)
                     x = 0;
                 else if (x >= Grid.Width)
-                    x = Grid.Width;
+                    x = Grid.Width - 1;
 
                 if (y < 0)
                     y = 0;
                 else if (y >= Grid.Height)
-                    y = Grid.Height;
+                    y = Grid.Height - 1;
 
                 AssignToGridAndConsiderOverlap(x, y, laserLiveId);
 
@@ -241,8 +242,11 @@ namespace LudumDareTest2.Systems
                 bool done = false;
 
                 // Each pass draws one segment from the current cell and steps to the next cell.
-                // done starts true, so each piece type must clear it to keep the beam going.
-                while (!done)
+                // done starts true, so each piece type must clear it to keep the beam going. A
+                // beam back in a cell it already left the same way runs a closed loop of mirrors,
+                // which is traced once.
+                tracedSteps.Clear();
+                while (!done && tracedSteps.Add(((x1 + y1 * Grid.Width) * 3 + direction.X + 1) * 3 + direction.Y + 1))
                 {
                     done = true;
 
