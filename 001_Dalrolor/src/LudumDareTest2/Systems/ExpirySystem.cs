@@ -27,9 +27,9 @@ namespace LudumDareTest2.Systems
 
             this.ellapsedSoFar += delta;
 
-            // At most one tick is added per update. A frame longer than a tick leaves the rest in
+            // One tick is added for each whole tick the frame took; the rest stays in
             // ellapsedSoFar for later updates.
-            if (this.ellapsedSoFar > TimeStep)
+            while (this.ellapsedSoFar > TimeStep)
             {
                 this.ellapsedSoFar -= TimeStep;
                 ++this.totalAbsoluteTime;
@@ -45,8 +45,9 @@ namespace LudumDareTest2.Systems
 
                     int secondsToSet = data.Int32;
 
-                    // Converts seconds to ticks: 5 seconds set at tick 100 expires at tick 180.
-                    expiry.ExpireAbsoluteTime = (uint)(this.totalAbsoluteTime + (16 * secondsToSet));
+                    // Converts seconds to ticks: 5 seconds set at tick 100 expires at tick 180. A
+                    // negative count stops at tick 0.
+                    expiry.ExpireAbsoluteTime = (uint)System.Math.Max(0L, this.totalAbsoluteTime + (16 * secondsToSet));
 
                     data.Handled = true;
                     break;
@@ -69,6 +70,15 @@ namespace LudumDareTest2.Systems
 
         protected override void OnProcessEntities()
         {
+            // Entities whose expiry tick has been reached since they were added are queued too.
+            for (int i = 0; i < this.partitionIndex; i++)
+            {
+                Entity entity = EntityManager.Main.GetEntityByLiveId(this.slotToLiveId[i]);
+                if (this.expiryComponents.GetComponentFor(entity).ExpireAbsoluteTime <= this.totalAbsoluteTime)
+                {
+                    this.removeEntityWorker.Add(this.slotToLiveId[i]);
+                }
+            }
             // The queue is emptied after freeing so no entity is freed twice.
             EntityManager.Main.Free(this.removeEntityWorker, EntityFreeOptions.Deep);
             this.removeEntityWorker.Clear();

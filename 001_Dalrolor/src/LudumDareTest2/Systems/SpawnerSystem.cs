@@ -40,8 +40,8 @@ namespace LudumDareTest2.Systems
 
             this.ellapsedSoFar += delta;
 
-            // Adds at most one tick per update; any extra time stays in ellapsedSoFar.
-            if (this.ellapsedSoFar > TimeStep)
+            // Adds one tick for each whole TimeStep passed; the rest stays in ellapsedSoFar.
+            while (this.ellapsedSoFar > TimeStep)
             {
                 this.ellapsedSoFar -= TimeStep;
                 ++this.totalAbsoluteTime;

@@ -30,9 +30,8 @@ namespace LudumDareTest2.Systems
         public void Update(GameTime gameTime)
         {
             ellapsedSoFar += (float)gameTime.ElapsedGameTime.TotalSeconds;
-            // At most one tick is added per call. Any surplus stays in ellapsedSoFar and is spent
-            // on later calls.
-            if (ellapsedSoFar > TimeStep)
+            // One tick is added for each whole TimeStep passed. The rest stays in ellapsedSoFar.
+            while (ellapsedSoFar > TimeStep)
             {
                 ellapsedSoFar -= TimeStep;
                 totalAbsoluteTime++;
@@ -47,9 +46,9 @@ namespace LudumDareTest2.Systems
                     {
                         var expiry = expiryComponents.GetComponentFor(target);
                         var seconds = data.Int32;
-                        // The sum is done in long so a negative second count subtracts. For
-                        // example, tick 100 plus 3 seconds gives 148.
-                        expiry.ExpireAbsoluteTime = (uint)((long)totalAbsoluteTime + 16L * seconds);
+                        // The sum is done in long so a negative second count subtracts, down to
+                        // tick 0. For example, tick 100 plus 3 seconds gives 148.
+                        expiry.ExpireAbsoluteTime = (uint)Math.Max(0L, (long)totalAbsoluteTime + 16L * seconds);
                         data.Handled = true;
                     }
                     break;

@@ -27,7 +27,7 @@ namespace LudumDareTest2.Systems
         public void Update(GameTime gameTime)
         {
             ellapsedSoFar += (float)gameTime.ElapsedGameTime.TotalSeconds;
-            if (ellapsedSoFar > TimeStep)
+            while (ellapsedSoFar > TimeStep)
             {
                 ellapsedSoFar -= TimeStep;
                 totalAbsoluteTime++;
