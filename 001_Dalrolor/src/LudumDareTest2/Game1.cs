@@ -315,16 +315,15 @@ namespace LudumDareTest2
             camera.DirectionToViewer = new Vector3(0, 0, 1);
             camera.Update();
         }
-        /// <summary>
-        /// Input and mouse input receive collisionSystem before it has been assigned, so they hold
-        /// null.
-        /// </summary>
         private void PrepareSystems()
         {
             SystemManager systemManager = new SystemManager();
 
             renderSystem = new RenderSystem(camera);
             systemManager.AddSystem(renderSystem);
+
+            collisionSystem = new CollisionSystem();
+            systemManager.AddSystem(collisionSystem);
             
             inputSystem = new InputSystem(collisionSystem, camera, this);
             systemManager.AddSystem(inputSystem);
@@ -512,8 +511,8 @@ namespace LudumDareTest2
         {
             screenState = ScreenState.Closing;
 
-            // The noise offset is chosen at random so each dissolve looks different. perlinSeed is
-            // also set, but Draw always passes 0 for the seed.
+            // The noise offset and perlinSeed are chosen at random so each dissolve looks
+            // different.
             perlinCenter = new Vector4((float)random.NextDouble(),
                                         (float)random.NextDouble(),
                                         (float)random.NextDouble(),
@@ -606,7 +605,7 @@ namespace LudumDareTest2
                 // the random offsets push coordinates outside 0 to 1.
                 GraphicsDevice.SamplerStates[1] = SamplerState.LinearWrap;
                 dissolveEffect.Parameters["PerlinOffset"].SetValue(perlinCenter);
-                dissolveEffect.Parameters["PerlinSeed"].SetValue(0f);
+                dissolveEffect.Parameters["PerlinSeed"].SetValue(perlinSeed);
 
                 // Progress goes 0 to 1 while Closing and 1 to 0 while Opening, so the same shader
                 // covers both directions.

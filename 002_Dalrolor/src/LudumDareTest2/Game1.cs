@@ -266,6 +266,9 @@ namespace LudumDareTest2
             renderSystem = new RenderSystem(camera);
             systemManager.AddSystem(renderSystem);
 
+            collisionSystem = new CollisionSystem();
+            systemManager.AddSystem(collisionSystem);
+
             inputSystem = new InputSystem(collisionSystem, camera, this);
             systemManager.AddSystem(inputSystem);
 
@@ -518,7 +521,7 @@ namespace LudumDareTest2
             {
                 GraphicsDevice.SamplerStates[1] = SamplerState.LinearWrap;
                 dissolveEffect.Parameters["PerlinOffset"].SetValue(perlinCenter);
-                dissolveEffect.Parameters["PerlinSeed"].SetValue(0.0f);
+                dissolveEffect.Parameters["PerlinSeed"].SetValue(perlinSeed);
 
                 // Closing runs Progression from 1 down to 0, Opening from 0 up to 1. Example: 1 s
                 // in, with 2 s left, Closing sends 0.667 and Opening 0.333.

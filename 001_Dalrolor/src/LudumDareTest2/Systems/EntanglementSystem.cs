@@ -292,8 +292,8 @@ namespace LudumDareTest2.Systems
                     float totalDistance = fromAtoB.Length();
 
                     // The perpendicular half-width offset turns each segment into a quad 0.40
-                    // units wide; endpoints that coincide give a zero vector to normalise.
-                    Vector2 offsetUnit = Vector2.Normalize(new Vector2(fromAtoB.Y, -fromAtoB.X)) * EffectWidth * 0.5f;
+                    // units wide; endpoints that coincide have none and draw nothing.
+                    Vector2 offsetUnit = totalDistance > 0 ? Vector2.Normalize(new Vector2(fromAtoB.Y, -fromAtoB.X)) * EffectWidth * 0.5f : Vector2.Zero;
 
                     Color color = new Color(32, 218, 165);
 

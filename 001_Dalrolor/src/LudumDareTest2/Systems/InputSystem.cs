@@ -92,7 +92,7 @@ namespace LudumDareTest2.Systems
 
 
 			Vector3 input = new Vector3( movement.X, 0.0f, movement.Y );
-			Vector3 moveVector = Vector3.Transform( input, rotation );
+			Vector3 moveVector = Vector3.Transform( input, Quaternion.Inverse( rotation ) );
 			movement = new Vector2( moveVector.X, moveVector.Z );
 			EntityManager entityManager = EntityManager.Main;
 

@@ -185,7 +185,7 @@ namespace LudumDareTest2.Systems
                     Vector3 delta = currentMousePos - mouseDragStart;
                     // Once passed, the threshold stays reached for the rest of this drag, so
                     // moving back near the start still drags and a later release does not rotate.
-                    if (delta.Length() > minimumDragDelta)
+                    if (delta.Length() > minimumDragDelta || reachedDragThreshold)
                     {
                         reachedDragThreshold = true;
                         entity.SendMessage(Message.EntanglementOriginator, Message.MouseReposition, this);

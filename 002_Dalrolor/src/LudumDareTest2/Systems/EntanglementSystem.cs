@@ -275,9 +275,9 @@ namespace LudumDareTest2.Systems
                     Vector2 vec = b - a;
                     float distance = vec.Length();
                     // This is the perpendicular to the segment, half the beam width long. A
-                    // zero-length segment, where both pieces share a cell, normalizes a zero
-                    // vector.
-                    Vector2 ortho = Vector2.Normalize(new Vector2(vec.Y, -vec.X)) * EffectWidth * .5f;
+                    // zero-length segment, where both pieces share a cell, has none and draws
+                    // nothing.
+                    Vector2 ortho = distance > 0 ? Vector2.Normalize(new Vector2(vec.Y, -vec.X)) * EffectWidth * .5f : Vector2.Zero;
 
                     Color color = new Color(32, 218, 165);
                     EntangledProperties arg = this.connectedThings2[i];

@@ -90,11 +90,12 @@ namespace LudumDareTest2.Systems
             var leftStick = currentGamePadState.ThumbSticks.Left;
             Quaternion cameraOrientation;
             Vector3 cameraTrans, cameraScale;
-            // Only the rotation is used, so stick input follows the way the view faces.
+            // Only the rotation is used, so stick input follows the way the view faces. View turns
+            // world into view space, so its inverse turns the stick into the world.
             camera.View.Decompose(out cameraScale, out cameraOrientation, out cameraTrans);
             // Stick Y maps to world Z, the ground plane.
             var left3 = new Vector3(leftStick.X, 0, leftStick.Y);
-            var transformed = Vector3.Transform(left3, cameraOrientation);
+            var transformed = Vector3.Transform(left3, Quaternion.Inverse(cameraOrientation));
             leftStick = new Vector2(transformed.X, transformed.Z);
             var manager = EntityManager.Main;
 

@@ -175,7 +175,7 @@ namespace LudumDareTest2.Systems
                     var mouseDelta = currentMousePosition - mouseDragStart;
                     // Once past the threshold, reachedDragThreshold stays set until the next
                     // press.
-                    if (mouseDelta.Length() > minimumDragDelta)
+                    if (mouseDelta.Length() > minimumDragDelta || reachedDragThreshold)
                     {
                         reachedDragThreshold = true;
                         entity.SendMessage(Message.EntanglementOriginator, (int)EntangledProperties.Position, this);
