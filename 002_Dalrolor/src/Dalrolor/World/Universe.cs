@@ -75,7 +75,7 @@ namespace Dalrolor.World
             Maps = new System.Collections.Generic.List<Map>();
             stringIds = new DalrolorStringIds();
             DisplayNames = new StringList();
-            globalVariables = new PropertyBagBase();
+            Globals = globalVariables = new PropertyBagBase();
 
             main = this;
 
