@@ -2,15 +2,15 @@ using Dalrolor.Core;
 using Dalrolor.Core.Components;
 
 /// <summary>
-/// Handles entities that have components 1, 3 and 5 and receives Update messages. All behaviour
+/// Handles entities that have an Aspect, a Placement and Physics, and no messages. All behaviour
 /// comes from the base class.
 /// </summary>
 class CollisionSystem : EntitySystem
 {
     public CollisionSystem() : base(
-        new int[] { 1, 
-                    3,
-                    5 },
+        new int[] { ComponentTypeIds.Aspect,
+                    ComponentTypeIds.Placement,
+                    ComponentTypeIds.Physics },
         null)
     { }
 }

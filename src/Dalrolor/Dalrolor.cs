@@ -69,7 +69,7 @@ namespace Dalrolor
 
 			public bool FollowEntity { get; set; }
 
-			public ViewPoint () : base(11) {}
+			public ViewPoint () : base(ComponentTypeIds.ViewPoint) {}
 
 			public override void Init ()
 			{
@@ -119,7 +119,7 @@ namespace Dalrolor
 			public float SecondsRemaining { get; set; }
 			public int Health { get; set; }
 			
-			public Actor () : base(0)
+			public Actor () : base(ComponentTypeIds.Actor)
 			{
 			}
 

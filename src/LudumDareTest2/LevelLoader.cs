@@ -70,9 +70,7 @@ namespace LudumDareTest2
 
                     if (inputs.Length > 1)
                     {
-                        // Component slot 3 is Placement and slot 16 is LaserInteractive; these are
-                        // the same ids the systems use.
-                        Placement p = template.ComponentArray[3] as Placement;
+                        Placement p = template.ComponentArray[ComponentTypeIds.Placement] as Placement;
 
                         if (inputs[1] == "Left")
                             p.OrientationAngle = 180;
@@ -87,7 +85,7 @@ namespace LudumDareTest2
                     }
                     if (inputs.Length > 2)
                     {
-                        LaserInteractive p = template.ComponentArray[16] as LaserInteractive;
+                        LaserInteractive p = template.ComponentArray[ComponentTypeIds.LaserInteractive] as LaserInteractive;
 
                         Color color = Color.Black;
 
@@ -224,7 +222,7 @@ namespace LudumDareTest2
                             // dictionary lookup throws.
                             EntityTemplate template = rTemplates[templateString[i]];
                             Entity e = entityManager.AllocateForGeneratedContent(template, Game1.LevelObjectOwner);
-                            Placement component_Placement = e.GetComponent(3) as Placement;
+                            Placement component_Placement = e.GetComponent(ComponentTypeIds.Placement) as Placement;
                             if (component_Placement != null)
                             {
                                 float z = 0;
@@ -259,7 +257,7 @@ namespace LudumDareTest2
                     {
                         Entity entity = entityManager.GetEntityByUniqueId(kvp.Value);
                         bool created;
-                        Entanglement entanglement = entityManager.AddComponentToEntity(entity, 20, out created) as Entanglement;
+                        Entanglement entanglement = entityManager.AddComponentToEntity(entity, ComponentTypeIds.Entanglement, out created) as Entanglement;
 
                         entanglement.ApplyFromTemplate(entanglements[kvp.Key]);
 

@@ -15,9 +15,8 @@ namespace LudumDareTest2.Scripts
 
         public void Update(Entity e, GameTime gameTime)
         {
-            // Component ids 3 and 17 are the ones SoundSystem maps to Placement and SoundLoop.
-            Placement placement = (Placement)e.GetComponent(3);
-            SoundLoop soundLoop = (SoundLoop)e.GetComponent(17);
+            Placement placement = (Placement)e.GetComponent(ComponentTypeIds.Placement);
+            SoundLoop soundLoop = (SoundLoop)e.GetComponent(ComponentTypeIds.SoundLoop);
 
             if (placement != null && soundLoop != null)
             {

@@ -12,10 +12,10 @@ namespace LudumDareTest2.Systems
         IComponentMapper<Placement> placementComponents;
 
 		public AnimationSystem()
-			: base(new int[] { 14, 3 }, null)
+			: base(new int[] { ComponentTypeIds.Animation, ComponentTypeIds.Placement }, null)
 		{
-            animationComponents = EntityManager.Main.GetComponentManager<Animation>(14);
-            placementComponents = EntityManager.Main.GetComponentManager<Placement>(3);
+            animationComponents = EntityManager.Main.GetComponentManager<Animation>(ComponentTypeIds.Animation);
+            placementComponents = EntityManager.Main.GetComponentManager<Placement>(ComponentTypeIds.Placement);
 		}
 
         float ellapsed = 0;
@@ -77,7 +77,7 @@ namespace LudumDareTest2.Systems
 
             foreach (Entity removed in removeWorkers)
             {
-                entityManager.RemoveComponentFromEntity(removed, 14);
+                entityManager.RemoveComponentFromEntity(removed, ComponentTypeIds.Animation);
             }
         }
 	}

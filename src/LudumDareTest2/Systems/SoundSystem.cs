@@ -5,7 +5,7 @@ using Microsoft.Xna.Framework.Audio;
 namespace LudumDareTest2.Systems
 {
     /// <summary>
-    /// Gives every entity with SoundLoop (17) and Placement (3) a looping SoundEffectInstance. The
+    /// Gives every entity with SoundLoop and Placement a looping SoundEffectInstance. The
     /// array is indexed by live id and sized to MaxEntities, so every live id has a slot.
     /// </summary>
     class SoundSystem : EntitySystem
@@ -14,10 +14,10 @@ namespace LudumDareTest2.Systems
         IComponentMapper<SoundLoop> soundLoopComponents;
         SoundEffectInstance[] soundEffectInstance = new SoundEffectInstance[EntityManager.MaxEntities];
 
-        public SoundSystem() : base(new int[] { 17, 3 }, null)
+        public SoundSystem() : base(new int[] { ComponentTypeIds.SoundLoop, ComponentTypeIds.Placement }, null)
         {
-            soundLoopComponents = EntityManager.Main.GetComponentManager<SoundLoop>(17);
-            placementComponents = EntityManager.Main.GetComponentManager<Placement>(3);
+            soundLoopComponents = EntityManager.Main.GetComponentManager<SoundLoop>(ComponentTypeIds.SoundLoop);
+            placementComponents = EntityManager.Main.GetComponentManager<Placement>(ComponentTypeIds.Placement);
         }
 
         protected override void OnEntityRemoved(Entity entity, int liveId)

@@ -23,15 +23,11 @@ namespace LudumDareTest2.Systems
         float ellapsedSoFar = 0.0f;
         uint totalAbsoluteTime = 0;
 
-        /// <summary>
-        /// The component ids 3 and 21 given to the base are the same ones used for the Placement
-        /// and Spawner mappers below.
-        /// </summary>
         public SpawnerSystem()
-            : base(new int[] { 3, 21 }, null)
+            : base(new int[] { ComponentTypeIds.Placement, ComponentTypeIds.Spawner }, null)
         {
-            this.spawnerComponents = EntityManager.Main.GetComponentManager<Spawner>(21);
-            this.placementComponents = EntityManager.Main.GetComponentManager<Placement>(3);            
+            this.spawnerComponents = EntityManager.Main.GetComponentManager<Spawner>(ComponentTypeIds.Spawner);
+            this.placementComponents = EntityManager.Main.GetComponentManager<Placement>(ComponentTypeIds.Placement);            
         }
 
         public void Update(GameTime gameTime)
@@ -117,7 +113,7 @@ namespace LudumDareTest2.Systems
             Entity spawned = manager.AllocateForGeneratedContent(
                 EntityTemplateManager.GetTemplateByDalrolorId(spawner.TemplateIdToSpawn), spawnerEntity.OwnerUniqueId);
 
-            Placement newPlacement = (Placement)spawned.GetComponent(3);
+            Placement newPlacement = (Placement)spawned.GetComponent(ComponentTypeIds.Placement);
 
             newPlacement.Position = placement.Position;
             newPlacement.Is3D = placement.Is3D;

@@ -24,9 +24,9 @@ namespace LudumDareTest2.Systems
         float timeEllapsed;
 
         public WinningSystem(ContentManager content)
-            : base(new int[] { 16 }, null)
+            : base(new int[] { ComponentTypeIds.LaserInteractive }, null)
         {
-            this.laserComponents = EntityManager.Main.GetComponentManager<LaserInteractive>(16);
+            this.laserComponents = EntityManager.Main.GetComponentManager<LaserInteractive>(ComponentTypeIds.LaserInteractive);
             this.soundEffect = content.Load<SoundEffect>("Audio\\MadeContact");
         }
 

@@ -9,7 +9,7 @@ namespace Dalrolor.Core.Components
         private const byte CurrentVersion = 1;
 
         public AttachmentPoint()
-            : base(9)
+            : base(ComponentTypeIds.AttachmentPoint)
         {
         }
 

@@ -8,7 +8,7 @@ namespace Dalrolor.Core.Components
         private const byte CurrentVersion = 1;
 
         public Input()
-            : base(10)
+            : base(ComponentTypeIds.Input)
         {
         }
 
