@@ -66,9 +66,7 @@ namespace Dalrolor
 		public static int DalrolorId (this string text)
 		{
 			uint crc = Crc32.CalculateHashASCII (text);
-			int id = ((int)crc | int.MinValue); // set the sign bit
-			
-			return id;
+			return (int)crc | int.MinValue; // set the sign bit
 		}
 		
 		

@@ -447,8 +447,7 @@ namespace LudumDareTest2
 
             // ContentManager caches loaded assets, so after the first time this returns the same
             // instance.
-            SoundEffect se = Content.Load<SoundEffect>("Audio\\Crackle");
-            se.Play();
+            Content.Load<SoundEffect>("Audio\\Crackle").Play();
         }
 
         private void TriggerOpeningAnimationAndLoadLevel()
@@ -463,8 +462,7 @@ namespace LudumDareTest2
                 perlinCenter = new Vector4((float)random.NextDouble(), (float)random.NextDouble(), (float)random.NextDouble(), (float)random.NextDouble());
                 perlinSeed = (float)random.NextDouble();
 
-                SoundEffect se = Content.Load<SoundEffect>("Audio\\Crackle");
-                se.Play();
+                Content.Load<SoundEffect>("Audio\\Crackle").Play();
             }
             else
             {

@@ -225,8 +225,7 @@ namespace LudumDareTest2
                             Placement component_Placement = e.GetComponent(ComponentTypeIds.Placement) as Placement;
                             if (component_Placement != null)
                             {
-                                float z = 0;
-                                component_Placement.Position = new Vector3(i, height, z);
+                                component_Placement.Position = new Vector3(i, height, 0);
                             }
 
                             // An entangled character must appear only once, or its pair would be

@@ -158,7 +158,7 @@ namespace LudumDareTest2
 
             for (int i = 0; i < Game1.NumberOfLevels; i++)
             {
-                spriteBatch.Draw(texturecircle, new Rectangle((int)xOffset + (i * (buttonSize)), yOffset, buttonSize, buttonSize), Color.White);
+                spriteBatch.Draw(texturecircle, new Rectangle(xOffset + (i * (buttonSize)), yOffset, buttonSize, buttonSize), Color.White);
             }
 
             for (int i = 0; i < Game1.NumberOfLevels; i++)
@@ -178,11 +178,11 @@ namespace LudumDareTest2
                         offset = 2;
                     if (levelText == 10)
                         offset = -4;
-                    spriteBatch.DrawString(font, levelText.ToString(), baseText+ new Vector2((float)xOffset + i * buttonSize + offset, yOffset), color);
+                    spriteBatch.DrawString(font, levelText.ToString(), baseText+ new Vector2(xOffset + i * buttonSize + offset, yOffset), color);
                 }
                 else
                 {
-                    spriteBatch.Draw(textureLock, new Rectangle((int)xOffset + i * buttonSize, yOffset, buttonSize, buttonSize), Color.White);
+                    spriteBatch.Draw(textureLock, new Rectangle(xOffset + i * buttonSize, yOffset, buttonSize, buttonSize), Color.White);
                 }
             }
             spriteBatch.End();

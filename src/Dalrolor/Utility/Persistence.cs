@@ -30,8 +30,7 @@ namespace Dalrolor.Utility
         {
             int length = reader.ReadInt32();
             // The section ends length bytes after the length int.
-            long endPosition = reader.BaseStream.Position + length;
-            return endPosition;
+            return reader.BaseStream.Position + length;
         }
 
         public static void VerifyDataLength(BinaryReader reader, long endDataPosition)

@@ -236,10 +236,8 @@ namespace Dalrolor.World
             long iWorldTimeThisDay = worldTimeOffset + startTime;
             long remainder = iWorldTimeThisDay % MillisecondsInDay;
 
-            // 86400000 is MillisecondsInDay, so a remainder of 21,600,000 ms gives 6.0.
-            float timeToReturn = 24f * remainder / 86400000f;
-
-            return timeToReturn;
+            // A remainder of 21,600,000 ms gives 6.0.
+            return 24f * remainder / MillisecondsInDay;
         }
 
         public void SetToExplicitHourToday(float hourFloat)

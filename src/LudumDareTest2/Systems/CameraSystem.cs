@@ -13,9 +13,9 @@ namespace LudumDareTest2.Systems
         private Camera camera;
 
         public CameraSystem(Camera camera)
-            :base(new []{((int)ComponentTypeIds.ViewPoint)}, null)
+            :base(new []{ComponentTypeIds.ViewPoint}, null)
         {
-            viewPointComponents = EntityManager.Main.GetComponentManager<Dalrolor.Core.Components.ViewPoint>((int)ComponentTypeIds.ViewPoint);
+            viewPointComponents = EntityManager.Main.GetComponentManager<Dalrolor.Core.Components.ViewPoint>(ComponentTypeIds.ViewPoint);
             this.camera = camera;
         }
 
@@ -52,7 +52,7 @@ namespace LudumDareTest2.Systems
                     var viewpoint = viewPointComponents.GetComponentFor(entity);
                     if (viewpoint.FollowEntity)
                     {
-                        var placement = EntityManager.Main.GetComponent(entity, (int)ComponentTypeIds.Placement) as Placement;
+                        var placement = EntityManager.Main.GetComponent(entity, ComponentTypeIds.Placement) as Placement;
                         if (placement != null)
                         {
                             Vector3 position;

@@ -63,7 +63,7 @@ namespace LudumDareTest2.Systems
             // queued here.
             if (expiry.ExpireAbsoluteTime <= totalAbsoluteTime)
             {
-                removeEntityWorker.Add((int)entity.LiveId);
+                removeEntityWorker.Add(entity.LiveId);
             }
         }
 

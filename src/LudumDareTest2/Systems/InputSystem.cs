@@ -42,13 +42,13 @@ namespace LudumDareTest2.Systems
         private float timeEllapsed;
 
         public InputSystem(CollisionSystem collisionSystem, Camera camera, Game game)
-            : base(new int[] { (int)ComponentTypeIds.Input },
+            : base(new int[] { ComponentTypeIds.Input },
             null)
         {
-            inputComponents = EntityManager.Main.GetComponentManager<Dalrolor.Core.Components.Input>((int)ComponentTypeIds.Input);
-            placementComponents = EntityManager.Main.GetComponentManager<Dalrolor.Core.Components.Placement>((int)ComponentTypeIds.Placement);
-            aspectComponents = EntityManager.Main.GetComponentManager<Dalrolor.Core.Components.Aspect>((int)ComponentTypeIds.Aspect);
-            conversationSourceComponents = EntityManager.Main.GetComponentManager<Dalrolor.Core.Components.ConversationSource>((int)ComponentTypeIds.ConversationSource);
+            inputComponents = EntityManager.Main.GetComponentManager<Dalrolor.Core.Components.Input>(ComponentTypeIds.Input);
+            placementComponents = EntityManager.Main.GetComponentManager<Dalrolor.Core.Components.Placement>(ComponentTypeIds.Placement);
+            aspectComponents = EntityManager.Main.GetComponentManager<Dalrolor.Core.Components.Aspect>(ComponentTypeIds.Aspect);
+            conversationSourceComponents = EntityManager.Main.GetComponentManager<Dalrolor.Core.Components.ConversationSource>(ComponentTypeIds.ConversationSource);
 
             this.collisionSystem = collisionSystem;
             this.camera = camera;
@@ -115,7 +115,7 @@ namespace LudumDareTest2.Systems
                 else if(IsButtonPress(Buttons.B))
                 {
                     var activeEntity = manager.GetEntityByLiveId(activeEntityLiveId);
-                    var inventory = manager.GetComponent(activeEntity, (int)Dalrolor.Core.Components.ComponentTypeIds.Inventory) as Dalrolor.Core.Components.Inventory;
+                    var inventory = manager.GetComponent(activeEntity, Dalrolor.Core.Components.ComponentTypeIds.Inventory) as Dalrolor.Core.Components.Inventory;
                     // Drops only the first contained item; an empty inventory or no inventory does
                     // nothing.
                     if(inventory != null && inventory.GetContainedItemUniqueIds().Count > 0)

@@ -64,8 +64,8 @@ namespace LudumDareTest2.Systems
             visualNoiseVelocity2 = Vector2.Normalize(visualNoiseVelocity2);
             // Speed is at least 0.5 per frame; the random share divided by texture width is always
             // below 0.5 for widths above 1, so in practice both speeds are 0.5.
-            visualNoiseVelocity1 *= (float)Math.Max((r.NextDouble() / (double)noise.Width), 0.5);
-            visualNoiseVelocity2 *= (float)Math.Max((r.NextDouble() / (double)noise.Width), 0.5);
+            visualNoiseVelocity1 *= (float)Math.Max((r.NextDouble() / noise.Width), 0.5);
+            visualNoiseVelocity2 *= (float)Math.Max((r.NextDouble() / noise.Width), 0.5);
         }
 
         private int[] gridLiveIds = new int[1];
@@ -210,8 +210,8 @@ namespace LudumDareTest2.Systems
             // grid.
             foreach (int lsourceIndex in laserSourceIndices)
             {
-                xInitial = (int)(lsourceIndex % Grid.Width);
-                yInitial = (int)(lsourceIndex / Grid.Width);
+                xInitial = lsourceIndex % Grid.Width;
+                yInitial = lsourceIndex / Grid.Width;
                 Entity prevEntity = GetEntityAt(xInitial, yInitial, out bail);
                 Placement placement = placementComponents.GetComponentFor(prevEntity);
                 Point direction = placement.GetOrientationPoint();
@@ -435,8 +435,6 @@ namespace LudumDareTest2.Systems
                 int _BL = vi + 2; int _BR = vi - 4 + 3;
                 Vector3 center2 = (laserVertices[_BL].Position + laserVertices[_BR].Position) * 0.5f;
                 Vector3 averageCenter = (center1 + center2) * 0.5f;
-
-                float currentDistance = (center1 - averageCenter).Length();
 
                 Vector3 diff = center1 - averageCenter;
                 // Pushes both ends out to 1.9 times their distance from the midpoint so the bend

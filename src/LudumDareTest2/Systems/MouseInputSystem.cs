@@ -42,7 +42,7 @@ namespace LudumDareTest2.Systems
         private bool reachedDragThreshold;
         
         public MouseInputSystem(CollisionSystem collisionSystem, Camera camera, Game game)
-            : base(new int[] { (int)ComponentTypeIds.MouseInput, (int)ComponentTypeIds.Placement, (int)ComponentTypeIds.Aspect },
+            : base(new int[] { ComponentTypeIds.MouseInput, ComponentTypeIds.Placement, ComponentTypeIds.Aspect },
             null)
         {
             swoosh = game.Content.Load<SoundEffect>("Audio\\Swoosh");
@@ -51,9 +51,9 @@ namespace LudumDareTest2.Systems
             vibrate.IsLooped = true;
             // Starts looping silent so later only the volume has to change.
             vibrate.Play();
-            inputComponents = EntityManager.Main.GetComponentManager<Dalrolor.Core.Components.MouseInput>((int)ComponentTypeIds.MouseInput);
-            placementComponents = EntityManager.Main.GetComponentManager<Dalrolor.Core.Components.Placement>((int)ComponentTypeIds.Placement);
-            aspectComponents = EntityManager.Main.GetComponentManager<Dalrolor.Core.Components.Aspect>((int)ComponentTypeIds.Aspect);
+            inputComponents = EntityManager.Main.GetComponentManager<Dalrolor.Core.Components.MouseInput>(ComponentTypeIds.MouseInput);
+            placementComponents = EntityManager.Main.GetComponentManager<Dalrolor.Core.Components.Placement>(ComponentTypeIds.Placement);
+            aspectComponents = EntityManager.Main.GetComponentManager<Dalrolor.Core.Components.Aspect>(ComponentTypeIds.Aspect);
             this.collisionSystem = collisionSystem;
             this.camera = camera;
             this.game = game;
@@ -118,7 +118,7 @@ namespace LudumDareTest2.Systems
         protected override void OnProcessEntities()
         {
             var manager = EntityManager.Main;
-            var currentMousePosition = new Vector3((float)currentMouseState.X, (float)currentMouseState.Y, 0f);
+            var currentMousePosition = new Vector3(currentMouseState.X, currentMouseState.Y, 0f);
             if (draggingLiveId == -1)
             {
 
@@ -160,7 +160,7 @@ namespace LudumDareTest2.Systems
                             bool shouldSerialize;
                             // Adds an Animation component each click to run the turn from the
                             // current angle.
-                            var animation = (Animation)manager.AddComponentToEntity(entity, (int)ComponentTypeIds.Animation, out shouldSerialize);
+                            var animation = (Animation)manager.AddComponentToEntity(entity, ComponentTypeIds.Animation, out shouldSerialize);
 
                             var newOrientationAngle = newIntegerOrientation * 90;
                             swoosh.Play();
@@ -187,7 +187,7 @@ namespace LudumDareTest2.Systems
 
                     if (reachedDragThreshold)
                     {
-                        var distanceToMouse = Vector2.Distance(new Vector2((float)currentMouseState.X, (float)currentMouseState.Y), new Vector2((float)previousMouseState.X, (float)previousMouseState.Y));
+                        var distanceToMouse = Vector2.Distance(new Vector2(currentMouseState.X, currentMouseState.Y), new Vector2(previousMouseState.X, previousMouseState.Y));
                         // Volume follows pixels moved this frame: 5 px gives 1, clamped to 0.6.
                         vibrateVolumeTarget = MathHelper.Clamp(distanceToMouse / 5, 0, .6f);
                     }

@@ -70,9 +70,8 @@ namespace LudumDareTest2.Systems
             // FrontToBack sorts by Position.Z, used as layer depth, which XNA expects in the range
             // 0 to 1.
             spriteBatch.Begin(SpriteSortMode.FrontToBack, BlendState.Additive);
-            foreach (var texAndPos in textures)
+            foreach (var tex in textures)
             {
-                var tex = texAndPos;
                 // The origin sits at the texture centre, so Position is the sprite centre and
                 // rotation turns about it.
                 var org = new Vector2(tex.Texture.Width / 2f, tex.Texture.Height / 2f);

@@ -44,7 +44,7 @@ namespace LudumDareTest2.Systems
 				if ( scriptsComponent == null)
 				{
 					bool createdNew;
-					scriptsComponent = ( Dalrolor.Core.Components.Scripts )EntityManager.Main.AddComponentToEntity( target,( int )ComponentTypeIds.Scripts, out createdNew );
+					scriptsComponent = ( Dalrolor.Core.Components.Scripts )EntityManager.Main.AddComponentToEntity( target, ComponentTypeIds.Scripts, out createdNew );
 					// Checked in debug builds only.
 					Debug.Assert( createdNew );
 				}

@@ -14,7 +14,7 @@ namespace Dalrolor.Core.Components
 		float totalSeconds;
 
 		public Animation()
-			: base( ( int )ComponentTypeIds.Animation )
+			: base( ComponentTypeIds.Animation )
 		{
 		}
 

@@ -49,7 +49,7 @@ namespace Dalrolor.Core.Components
 
         public override void Serialize(BinaryWriter writer)
         {
-            writer.Write((byte)CurrentVersion);
+            writer.Write(CurrentVersion);
             writer.Write(BoneNameId);
             writer.Write(UseBone);
             writer.Write(Offset.X);
@@ -62,10 +62,9 @@ namespace Dalrolor.Core.Components
             // See if this entitiy differs from the template.
             var attachmentPoint = template as AttachmentPoint;
             // Offset is compared by exact float equality.
-            bool different = BoneNameId != attachmentPoint.BoneNameId
+            return BoneNameId != attachmentPoint.BoneNameId
                 || UseBone != attachmentPoint.UseBone
                 || Offset != attachmentPoint.Offset;
-            return different;
         }
 
         public override void ApplyFromTemplate(Component template)

@@ -51,8 +51,7 @@ namespace Dalrolor.Core.Components
         public override bool IsDifferent(Entity entity, Component template)
         {
             Common realTemplate = template as Common;
-            bool ret = (NameId != realTemplate.NameId || Unique != realTemplate.Unique);
-            return ret;
+            return (NameId != realTemplate.NameId || Unique != realTemplate.Unique);
         }
 
         public override void ApplyFromTemplate(Component template)

@@ -35,7 +35,7 @@ namespace Dalrolor.Core.Components
 
         public override void Serialize(BinaryWriter writer)
         {
-            writer.Write((byte)CurrentVersion);
+            writer.Write(CurrentVersion);
             writer.Write(Active);
         }
 
@@ -47,8 +47,7 @@ namespace Dalrolor.Core.Components
         {
             // See if this entitiy differs from the template.
             var input = template as Input;
-            bool different = Active != input.Active;
-            return different;
+            return Active != input.Active;
         }
 
         /// <summary>

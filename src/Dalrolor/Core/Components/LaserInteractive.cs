@@ -89,9 +89,9 @@ namespace Dalrolor.Core.Components
             get
             {
                 Color color = new Color(
-                    MadeContactR ? (int)255 : (int)0,
-                    MadeContactG ? (int)255 : (int)0,
-                    MadeContactB ? (int)255 : (int)0);
+                    MadeContactR ? 255 : 0,
+                    MadeContactG ? 255 : 0,
+                    MadeContactB ? 255 : 0);
                 return color == Color;
             }
         }

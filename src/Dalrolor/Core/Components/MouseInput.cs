@@ -9,7 +9,7 @@ namespace Dalrolor.Core.Components
     /// </summary>
     public class MouseInput : Component
     {
-        public MouseInput() : base((int)ComponentTypeIds.MouseInput) { }
+        public MouseInput() : base(ComponentTypeIds.MouseInput) { }
 
         private const byte CurrentVersion = 1;
 

@@ -10,7 +10,7 @@ namespace Dalrolor.Core.Components
     /// </summary>
     public class PointLightSource : Component
     {
-        public PointLightSource() : base((int)ComponentTypeIds.PointLightSource) 
+        public PointLightSource() : base(ComponentTypeIds.PointLightSource) 
         {
             Color = Color.White;
             Range = 5; // world units

@@ -11,7 +11,7 @@ namespace Dalrolor.Core.Components
     /// </summary>
     public class Spawner : Component
     {
-        public Spawner() : base((int)ComponentTypeIds.Spawner) { }
+        public Spawner() : base(ComponentTypeIds.Spawner) { }
 
         private const byte CurrentVersion = 1;
 

@@ -15,7 +15,7 @@ namespace Dalrolor.Core.Components
         private const byte CurrentVersion = 1;
 
         public WindSource()
-            : base ((int)ComponentTypeIds.WindSource)
+            : base (ComponentTypeIds.WindSource)
         {
         }
 
