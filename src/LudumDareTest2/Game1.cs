@@ -118,8 +118,8 @@ namespace LudumDareTest2
         /// Owner of every level entity; when a Closing dissolve ends, all entities owned by it are
         /// freed before the next level loads.
         /// </summary>
-        public static int LevelObjectOwner = 1073741824;
-        public static int UIObjectObject = 1073741825;
+        public static int LevelObjectOwner = Universe.TopLevelGroupUniqueIdBase;
+        public static int UIObjectObject = Universe.TopLevelGroupUniqueIdBase + 1;
 
         static Game1()
         {

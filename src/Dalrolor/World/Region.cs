@@ -21,11 +21,11 @@ namespace Dalrolor.World
             serializedObjects = new SerializedObjectsBase(10000);
             Index = index;
             // The global region uses index -1 and ground id -1. Other regions get Index +
-            // 1073741824 (2^30), so region 5 gets ground id 1073741829.
+            // TopLevelGroupUniqueIdBase (2^30), so region 5 gets ground id 1073741829.
             if(index == -1)
                 TopLevelGroundId = -1;
             else
-                TopLevelGroundId = Index + 1073741824;
+                TopLevelGroundId = Index + Universe.TopLevelGroupUniqueIdBase;
         }
 
         public bool IsGlobal

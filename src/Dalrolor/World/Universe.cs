@@ -252,7 +252,7 @@ namespace Dalrolor.World
 
             // Despite the name, this is the start of the current day in absolute milliseconds.
             long millisecondsToAdd = iWorldTimeThisDay - remainder;
-            long millisecondsToMoveToTimeZero = (long)timeInHours * 60 * 60 * 1000;
+            long millisecondsToMoveToTimeZero = (long)timeInHours * MillisecondsInAnHour;
 
             long finalMilliseconds = millisecondsToAdd + millisecondsToMoveToTimeZero;
             worldTimeOffset = finalMilliseconds - startTime;
@@ -313,7 +313,7 @@ namespace Dalrolor.World
             nextUniqueIdForGeneratedContent = reader.ReadInt32();
 
             // Accepts only the generated-id range, 536870912 to 1073741823.
-            if (nextUniqueIdForGeneratedContent < (1 << 29) || nextUniqueIdForGeneratedContent >= (1 << 30))
+            if (nextUniqueIdForGeneratedContent < (1 << 29) || nextUniqueIdForGeneratedContent >= TopLevelGroupUniqueIdBase)
             {
                 throw new InvalidOperationException("Save file is corrupt.");
             }

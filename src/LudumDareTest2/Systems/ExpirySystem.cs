@@ -12,7 +12,7 @@ namespace LudumDareTest2.Systems
     /// </summary>
     class ExpirySystem : EntitySystem
     {
-        const float TimeStep = 1.0f / 16.0f;
+        const float TimeStep = 1.0f / Expiry.TimeStep;
         IComponentMapper<Expiry> expiryComponents;
 
         float ellapsedSoFar = 0;
@@ -48,7 +48,7 @@ namespace LudumDareTest2.Systems
                         var seconds = data.Int32;
                         // The sum is done in long so a negative second count subtracts, down to
                         // tick 0. For example, tick 100 plus 3 seconds gives 148.
-                        expiry.ExpireAbsoluteTime = (uint)Math.Max(0L, (long)totalAbsoluteTime + 16L * seconds);
+                        expiry.ExpireAbsoluteTime = (uint)Math.Max(0L, (long)totalAbsoluteTime + Expiry.TimeStep * seconds);
                         data.Handled = true;
                     }
                     break;

@@ -103,7 +103,7 @@ namespace LudumDareTest2.Systems
                     soundEffectInstance.Play();
 
                 // Won is only ever set to true here. Clearing it happens on entity removal.
-                if (minTime > 1.0F)
+                if (minTime > timeToWin)
                 {
                     this.Won = true;
                 }

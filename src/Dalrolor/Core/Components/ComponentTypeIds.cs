@@ -33,9 +33,9 @@ namespace Dalrolor.Core.Components
         public const int MaxComponentTypes = 32;
 
         /// <summary>
-        /// This is int.MaxValue, with bits 0 to 30 set, so it covers every id listed here.
+        /// Bits 0 to 30 set, so it covers every id listed here.
         /// </summary>
-        public const int AllMask = 2147483647;
+        public const int AllMask = int.MaxValue;
 
 
         /// <summary>
