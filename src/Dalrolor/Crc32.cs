@@ -39,14 +39,10 @@ namespace Dalrolor
             return ~CalculateHash(buffer, 0, buffer.Length);
         }
 
-        /// <summary>
-        /// The loop treats size as an end index. Compute passes start 0, so the whole buffer is
-        /// covered.
-        /// </summary>
-        static uint CalculateHash(byte[] buffer, int start, int size)
+        static uint CalculateHash(byte[] buffer, int start, int end)
         {
             uint hash = DefaultSeed;
-            for (int i = start; i < size; i++)
+            for (int i = start; i < end; i++)
                 hash = (hash >> 8) ^ defaultTable[buffer[i] ^ hash & 0xff];
             return hash;
         }

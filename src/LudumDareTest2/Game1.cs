@@ -119,7 +119,7 @@ namespace LudumDareTest2
         /// freed before the next level loads.
         /// </summary>
         public static int LevelObjectOwner = Universe.TopLevelGroupUniqueIdBase;
-        public static int UIObjectObject = Universe.TopLevelGroupUniqueIdBase + 1;
+        public static int UIObjectOwner = Universe.TopLevelGroupUniqueIdBase + 1;
 
         static Game1()
         {
@@ -156,11 +156,11 @@ namespace LudumDareTest2
             base.Initialize();
         }
 
-        public static Texture2D GetTextureForId(int it)
+        public static Texture2D GetTextureForId(int id)
         {
             // Throws KeyNotFoundException for an id never registered through AddTexture; the same
             // holds for sounds.
-            return textureCache[it];
+            return textureCache[id];
         }
 
         private void AddTexture(String name, Texture2D texture)
@@ -168,9 +168,9 @@ namespace LudumDareTest2
             textureCache[Extensions.DalrolorId(name)] = texture;
         }
 
-        public static SoundEffect GetSoundEffectForId(int it)
+        public static SoundEffect GetSoundEffectForId(int id)
         {
-            return soundEffectCache[it];
+            return soundEffectCache[id];
         }
 
         private void AddSound(String name, SoundEffect soundEffect)
@@ -356,11 +356,11 @@ namespace LudumDareTest2
             previousKeyboardState = currentKeyboardState;
         }
 
-        private void UpdateMusic(float timeEllapsed)
+        private void UpdateMusic(float timeElapsed)
         {
             // Adding the interval instead of resetting keeps the overshoot, so chords stay on a
             // two-second grid: a frame reaching -0.016 leaves 1.984 s until the next chord.
-            currentTime -= timeEllapsed;
+            currentTime -= timeElapsed;
 
             if (currentTime <= 0)
             {
@@ -381,7 +381,7 @@ namespace LudumDareTest2
             return currentKeyboardState.IsKeyDown(key) && !previousKeyboardState.IsKeyDown(key);
         }
 
-        private void UpdateScreenState(float timeEllapsed)
+        private void UpdateScreenState(float timeElapsed)
         {
             if (screenState == ScreenState.None)
             {
@@ -395,7 +395,7 @@ namespace LudumDareTest2
             }
             else if (screenState == ScreenState.Opening)
             {
-                transitionTimeLeft -= timeEllapsed;
+                transitionTimeLeft -= timeElapsed;
 
                 if (transitionTimeLeft <= 0)
                 {
@@ -405,7 +405,7 @@ namespace LudumDareTest2
             }
             else if (screenState == ScreenState.InGame)
             {
-                showTitleCountDown -= timeEllapsed;
+                showTitleCountDown -= timeElapsed;
 
                 if (winningSystem.Won)
                 {
@@ -420,7 +420,7 @@ namespace LudumDareTest2
             }
             else if (screenState == ScreenState.Closing)
             {
-                transitionTimeLeft -= timeEllapsed;
+                transitionTimeLeft -= timeElapsed;
 
                 if (transitionTimeLeft <= 0)
                 {
@@ -509,10 +509,10 @@ namespace LudumDareTest2
 
                 // Corner title: top edge 24 px above the bottom, right edge 20 px from the right
                 // side.
-                int titleheight = GraphicsDevice.PresentationParameters.BackBufferHeight - 24;
+                int titleHeight = GraphicsDevice.PresentationParameters.BackBufferHeight - 24;
                 float titleWidth = GraphicsDevice.PresentationParameters.BackBufferWidth - spriteFont.MeasureString(levelLoader.LevelName).X - 20;
 
-                DrawTitle(Color.Lerp(Color.Transparent, Color.WhiteSmoke, 1.0f - titleFade), new Vector2(titleWidth, titleheight));
+                DrawTitle(Color.Lerp(Color.Transparent, Color.WhiteSmoke, 1.0f - titleFade), new Vector2(titleWidth, titleHeight));
 
             }
             else if (screenState == ScreenState.Opening || screenState == ScreenState.Closing)

@@ -46,16 +46,16 @@ namespace LudumDareTest2
                 StreamReader reader = new StreamReader(stream);
                 this.LevelName = reader.ReadLine();
 
-                Dictionary<char, EntityTemplate> rTemplates = new Dictionary<char, EntityTemplate>();
-                string templateString = reader.ReadLine();
-                while (templateString != null && templateString.Length > 0)
+                Dictionary<char, EntityTemplate> charToTemplate = new Dictionary<char, EntityTemplate>();
+                string line = reader.ReadLine();
+                while (line != null && line.Length > 0)
                 {
                     // Each definition line looks like "c TemplateName [Direction] [RGB]". The
                     // second character must be a space.
-                    char c = templateString[0];
-                    if (templateString[1] != ' ')
+                    char c = line[0];
+                    if (line[1] != ' ')
                         throw new InvalidDataException();
-                    string args = templateString.Substring(2);
+                    string args = line.Substring(2);
                     string[] inputs = args.Split(' ');
 
 
@@ -85,7 +85,7 @@ namespace LudumDareTest2
                     }
                     if (inputs.Length > 2)
                     {
-                        LaserInteractive p = template.ComponentArray[ComponentTypeIds.LaserInteractive] as LaserInteractive;
+                        LaserInteractive laserInteractive = template.ComponentArray[ComponentTypeIds.LaserInteractive] as LaserInteractive;
 
                         Color color = Color.Black;
 
@@ -98,21 +98,21 @@ namespace LudumDareTest2
                         if (inputs[2].Contains("B"))
                             color.B = 255;
 
-                        p.Color = color;
+                        laserInteractive.Color = color;
                             
                     }
-                    rTemplates[c] = template;
-                    templateString = reader.ReadLine();
+                    charToTemplate[c] = template;
+                    line = reader.ReadLine();
                 }
 
                 Dictionary<char, Entanglement> entanglements = new Dictionary<char, Entanglement>();
                 Dictionary<char, char> pairMapping = new Dictionary<char, char>();
-                templateString = reader.ReadLine();
-                while (templateString != null && templateString.Length > 0)
+                line = reader.ReadLine();
+                while (line != null && line.Length > 0)
                 {
                     // Link lines look like "x a b Orientation n Position HF|H|V|VF". parts[0] is
                     // never read.
-                    string[] parts = templateString.Split(' ');
+                    string[] parts = line.Split(' ');
 
                     char currentChar = parts[1][0];
                     Entanglement entanglement;
@@ -203,45 +203,45 @@ namespace LudumDareTest2
 
 
 
-                    templateString = reader.ReadLine();
+                    line = reader.ReadLine();
                 }
                 Dictionary<char, int> charToUniqueId = new Dictionary<char, int>();
-                templateString = reader.ReadLine();
+                line = reader.ReadLine();
                 int minWidth = 0;
                 int height = 0;
-                while (templateString != null)
+                while (line != null)
                 {
                     // Width is the longest row. Shorter rows simply have empty cells at the end.
-                    minWidth = Math.Max(minWidth, templateString.Length);
-                    for (int i = 0; i < templateString.Length; i++)
+                    minWidth = Math.Max(minWidth, line.Length);
+                    for (int i = 0; i < line.Length; i++)
                     {
-                        if (templateString[i] != ' ')
+                        if (line[i] != ' ')
                         {
 
                             // Any non-space character must have been defined earlier, or the
                             // dictionary lookup throws.
-                            EntityTemplate template = rTemplates[templateString[i]];
+                            EntityTemplate template = charToTemplate[line[i]];
                             Entity e = entityManager.AllocateForGeneratedContent(template, Game1.LevelObjectOwner);
-                            Placement component_Placement = e.GetComponent(ComponentTypeIds.Placement) as Placement;
-                            if (component_Placement != null)
+                            Placement placement = e.GetComponent(ComponentTypeIds.Placement) as Placement;
+                            if (placement != null)
                             {
-                                component_Placement.Position = new Vector3(i, height, 0);
+                                placement.Position = new Vector3(i, height, 0);
                             }
 
                             // An entangled character must appear only once, or its pair would be
                             // ambiguous. Other characters may repeat; the later one simply
                             // overwrites the earlier id.
-                            if (entanglements.ContainsKey(templateString[i]))
+                            if (entanglements.ContainsKey(line[i]))
                             {
-                                if (charToUniqueId.ContainsKey(templateString[i]))
-                                    throw new InvalidDataException("Duplicate instances for entangled entity: " + templateString[i]);
+                                if (charToUniqueId.ContainsKey(line[i]))
+                                    throw new InvalidDataException("Duplicate instances for entangled entity: " + line[i]);
                             }
 
-                            charToUniqueId[templateString[i]] = e.UniqueId;
+                            charToUniqueId[line[i]] = e.UniqueId;
                         }
                     }
                     height++;
-                    templateString = reader.ReadLine();
+                    line = reader.ReadLine();
                 }
                 this.laserSystem.Grid = new Rectangle(0, 0, minWidth, height);
                 // Both systems need the grid size: the laser system for its bounds, and the

@@ -20,7 +20,7 @@ namespace LudumDareTest2
 
         private SpriteFont font;
         private Texture2D textureLock;
-        private Texture2D texturecircle;
+        private Texture2D textureCircle;
         private bool needToLoad = true;
         private int successfulLevel;
 
@@ -29,7 +29,7 @@ namespace LudumDareTest2
             this.font = font;
 
             textureLock = content.Load<Texture2D>("Textures\\Lock");
-            texturecircle = content.Load<Texture2D>("Textures\\Circle");
+            textureCircle = content.Load<Texture2D>("Textures\\Circle");
 
             // Runs asynchronously. Until it finishes, device is null, and the saved progress is
             // still 0.
@@ -158,7 +158,7 @@ namespace LudumDareTest2
 
             for (int i = 0; i < Game1.NumberOfLevels; i++)
             {
-                spriteBatch.Draw(texturecircle, new Rectangle(xOffset + (i * (buttonSize)), yOffset, buttonSize, buttonSize), Color.White);
+                spriteBatch.Draw(textureCircle, new Rectangle(xOffset + (i * (buttonSize)), yOffset, buttonSize, buttonSize), Color.White);
             }
 
             for (int i = 0; i < Game1.NumberOfLevels; i++)

@@ -136,7 +136,7 @@ namespace LudumDareTest2.Tests
         public void ExpiryAndScriptMessagesReachTheirSystems()
         {
             var template = new EntityTemplate("GameTestsTimed", new Component[] { new Placement(), new Expiry { ExpireAbsoluteTime = uint.MaxValue } });
-            Entity entity = EntityManager.Main.AllocateForGeneratedContent(template, Game1.UIObjectObject);
+            Entity entity = EntityManager.Main.AllocateForGeneratedContent(template, Game1.UIObjectOwner);
             var script = new CountingScript();
             EntityManager.Main.Scripts.RegisterScript("CountingScript".DalrolorId(), script);
 

@@ -76,7 +76,7 @@ namespace LudumDareTest2.Tests
                 Assert.Equal(180, Board.Placement(a).OrientationAngle);
 
                 // Each end draws its links: a and b two each, c and d one each.
-                Assert.Equal(12, Board.Get<List<Vector2>>(game.Get<EntanglementSystem>("entanglementSystem"), "connectedThings").Count);
+                Assert.Equal(12, Board.Get<List<Vector2>>(game.Get<EntanglementSystem>("entanglementSystem"), "linkPoints").Count);
             }
         }
     }

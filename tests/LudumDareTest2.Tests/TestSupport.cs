@@ -118,7 +118,7 @@ namespace LudumDareTest2.Tests
             Game = new TestGame();
             Game.RunOneFrame();
             EntityManager.Main.Scripts.RegisterScript("HandMouse".DalrolorId(), new HandMouse(Game));
-            Entity hand = EntityManager.Main.AllocateForGeneratedContent(new EntityTemplate("HandMouse", new Component[0]), Game1.UIObjectObject);
+            Entity hand = EntityManager.Main.AllocateForGeneratedContent(new EntityTemplate("HandMouse", new Component[0]), Game1.UIObjectOwner);
             hand.SendMessage(Message.AddScript, "HandMouse".DalrolorId(), null);
         }
 

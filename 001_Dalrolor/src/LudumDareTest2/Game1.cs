@@ -157,7 +157,7 @@ namespace LudumDareTest2
         /// entities owned by it. Entities under any other owner survive level changes.
         /// </summary>
         public static int LevelObjectOwner = 0x40000000;
-        public static int UIObjectObject = 0x40000001;
+        public static int UIObjectOwner = 0x40000001;
         #endregion
 
         #region Construction
@@ -422,9 +422,9 @@ namespace LudumDareTest2
         /// timing does not drift. After a long frame only one chord plays, and the catch-up comes
         /// on the next frames.
         /// </summary>
-        private void UpdateMusic(float timeEllapsed)
+        private void UpdateMusic(float timeElapsed)
         {
-            this.currentTime -= timeEllapsed;
+            this.currentTime -= timeElapsed;
             if (currentTime <= 0)
             {
                 string chord = chordToNotes[chordSequence[chordSequenceIndex]];
@@ -447,7 +447,7 @@ namespace LudumDareTest2
 
 
         #region Screen State
-        private void UpdateScreenState(float timeEllapsed)
+        private void UpdateScreenState(float timeElapsed)
         {
             if (screenState == ScreenState.None)
             {
@@ -462,7 +462,7 @@ namespace LudumDareTest2
             {
                 // When this reaches zero the level is already loaded; Opening only plays the
                 // dissolve.
-                this.transitionTimeLeft -= timeEllapsed;
+                this.transitionTimeLeft -= timeElapsed;
                 if (transitionTimeLeft <= 0)
                 {
                     screenState = ScreenState.InGame; ;
@@ -471,7 +471,7 @@ namespace LudumDareTest2
             }
             else if (screenState == ScreenState.InGame)
             {
-                showTitleCountDown -= timeEllapsed;
+                showTitleCountDown -= timeElapsed;
 
                 // Won stays readable until the state changes, and TriggerClosingAnimation leaves
                 // InGame at once, so currentLevel goes up only once per win.
@@ -491,7 +491,7 @@ namespace LudumDareTest2
             }
             else if (screenState == ScreenState.Closing)
             {
-                this.transitionTimeLeft -= timeEllapsed;
+                this.transitionTimeLeft -= timeElapsed;
 
                 if (transitionTimeLeft <= 0)
                 {

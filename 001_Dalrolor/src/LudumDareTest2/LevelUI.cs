@@ -20,7 +20,7 @@ namespace LudumDareTest2 {
         const string SaveFile = "Data";
         SpriteFont font;
         Texture2D textureLock;
-        Texture2D texturecircle;
+        Texture2D textureCircle;
         /// <summary>
         /// Highest level index the player has finished; level numbers up to this value plus one can
         /// be opened.
@@ -38,7 +38,7 @@ namespace LudumDareTest2 {
         public LevelUI(SpriteFont font, ContentManager content, int backBufferHeight, Game1 game) {
             this.font = font;
             this.textureLock = content.Load<Texture2D>("Textures\\Lock");
-            this.texturecircle = content.Load<Texture2D>("Textures\\Circle");
+            this.textureCircle = content.Load<Texture2D>("Textures\\Circle");
             // Storage device selection is asynchronous; the save is read only once OnSelectorDone
             // and then OnOpenContainerDone complete, so successfulLevel stays 0 until then.
             StorageDevice.BeginShowSelector(OnSelectorDone, null);
@@ -137,7 +137,7 @@ namespace LudumDareTest2 {
             Vector2 offsetNumber = new Vector2(6, 2);
             // Circles are drawn first so numbers and locks in the second pass appear on top.
             for (int bubble = 0; bubble < Game1.NumberOfLevels; bubble++) {
-                spriteBatch.Draw(texturecircle, new Rectangle(this.xOffset + (bubble * this.buttonSize), this.yOffset, this.buttonSize, this.buttonSize), Color.White);
+                spriteBatch.Draw(textureCircle, new Rectangle(this.xOffset + (bubble * this.buttonSize), this.yOffset, this.buttonSize, this.buttonSize), Color.White);
             }
             for (int bubble = 0; bubble < Game1.NumberOfLevels; bubble++) {
                 int thisBubble = bubble + 1;

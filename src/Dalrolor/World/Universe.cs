@@ -109,8 +109,8 @@ namespace Dalrolor.World
 
             // The calendar has 365 days of 24 hours and no leap years. Year 2, day 10, hour 6
             // gives 6 + 240 + 17520 = 17766 hours, or 63,957,600,000 ms.
-            long StartHours = hour + day*24 + year*365*24;
-            startTime = StartHours * MillisecondsInAnHour;
+            long startHours = hour + day*24 + year*365*24;
+            startTime = startHours * MillisecondsInAnHour;
 
             int sanityYear, sanityDay, sanityHour, sanityMinute;
             GetYearDayHourMinute(out sanityYear, out sanityDay, out sanityHour, out sanityMinute);
@@ -205,36 +205,36 @@ namespace Dalrolor.World
 
         public void GetYearDayHourMinute(out int year, out int day, out int hour, out int minute)
         {
-            // Despite its name this holds total milliseconds since time zero. For 63,957,600,000
-            // ms that is 1,065,960 minutes (minute 0), 17766 hours (hour 6), 740 days (day 10),
-            // and year 2.
-            long worldTimeMillisecondsThisYear = worldTimeOffset + startTime;
+            // The total time since time zero, first in milliseconds, then in each larger unit. For
+            // 63,957,600,000 ms that is 1,065,960 minutes (minute 0), 17766 hours (hour 6), 740
+            // days (day 10), and year 2.
+            long totalTime = worldTimeOffset + startTime;
 
             // Minutes
-            worldTimeMillisecondsThisYear /= (1000 * 60);
-            minute = (int)(worldTimeMillisecondsThisYear % 60);
+            totalTime /= (1000 * 60);
+            minute = (int)(totalTime % 60);
 
-            worldTimeMillisecondsThisYear /= 60;
+            totalTime /= 60;
 
             // Hours
-            hour = (int)(worldTimeMillisecondsThisYear % 24);
+            hour = (int)(totalTime % 24);
 
-            worldTimeMillisecondsThisYear /= (24);
+            totalTime /= (24);
 
             // Days
-            day = (int)(worldTimeMillisecondsThisYear % 365);
+            day = (int)(totalTime % 365);
 
-            worldTimeMillisecondsThisYear /= 365;
+            totalTime /= 365;
 
             // Years
-            year = (int)worldTimeMillisecondsThisYear;
+            year = (int)totalTime;
         }
 
         const long MillisecondsInDay = 1000 * 60 * 60 * 24;
         public float GetHourTimeOfDay()
         {
-            long iWorldTimeThisDay = worldTimeOffset + startTime;
-            long remainder = iWorldTimeThisDay % MillisecondsInDay;
+            long worldTimeMilliseconds = worldTimeOffset + startTime;
+            long remainder = worldTimeMilliseconds % MillisecondsInDay;
 
             // A remainder of 21,600,000 ms gives 6.0.
             return 24f * remainder / MillisecondsInDay;
@@ -246,15 +246,14 @@ namespace Dalrolor.World
             // kept, so an earlier hour moves the clock backwards, and 24 or more spills into later
             // days.
             int timeInHours = (int)Math.Round(hourFloat);
-            long iWorldTimeThisDay = worldTimeOffset + startTime;
+            long worldTimeMilliseconds = worldTimeOffset + startTime;
 
-            long remainder = iWorldTimeThisDay % MillisecondsInDay;
+            long remainder = worldTimeMilliseconds % MillisecondsInDay;
 
-            // Despite the name, this is the start of the current day in absolute milliseconds.
-            long millisecondsToAdd = iWorldTimeThisDay - remainder;
+            long startOfDayMilliseconds = worldTimeMilliseconds - remainder;
             long millisecondsToMoveToTimeZero = (long)timeInHours * MillisecondsInAnHour;
 
-            long finalMilliseconds = millisecondsToAdd + millisecondsToMoveToTimeZero;
+            long finalMilliseconds = startOfDayMilliseconds + millisecondsToMoveToTimeZero;
             worldTimeOffset = finalMilliseconds - startTime;
         }
 

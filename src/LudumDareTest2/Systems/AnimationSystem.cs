@@ -18,13 +18,13 @@ namespace LudumDareTest2.Systems
             placementComponents = EntityManager.Main.GetComponentManager<Placement>(ComponentTypeIds.Placement);
 		}
 
-        float ellapsed = 0;
+        float elapsed = 0;
 
         public void Update(GameTime gameTime)
         {
             // Only the most recent frame's delta is kept. OnProcessEntities subtracts it once per
             // processing pass.
-            ellapsed = (float)gameTime.ElapsedGameTime.TotalSeconds;
+            elapsed = (float)gameTime.ElapsedGameTime.TotalSeconds;
         }
 
         List<Entity> removeWorkers = new List<Entity>();
@@ -50,7 +50,7 @@ namespace LudumDareTest2.Systems
                 Animation animation = animationComponents.GetComponentFor(entity);
 
                 Placement placement = placementComponents.GetComponentFor(entity);
-                animation.SecondsRemaining -= ellapsed;
+                animation.SecondsRemaining -= elapsed;
 
                 // When finished, the final angle is snapped exactly so no easing residue remains.
                 // Removal is deferred until after the loop because it changes the entity set being

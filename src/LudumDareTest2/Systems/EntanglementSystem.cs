@@ -46,13 +46,13 @@ namespace LudumDareTest2.Systems
             // Indexed by live id, so one slot per possible live entity. Each entry records which
             // property that entity is currently driving for its pair, or None.
             originators = new EntangledProperties[EntityManager.MaxEntities];
-            connectedThings = new List<Vector2>();
-            connectedThings2 = new List<EntangledProperties>();
+            linkPoints = new List<Vector2>();
+            linkProperties = new List<EntangledProperties>();
         }
 
         EntangledProperties[] originators;
-        private List<Vector2> connectedThings;
-        private List<EntangledProperties> connectedThings2;
+        private List<Vector2> linkPoints;
+        private List<EntangledProperties> linkProperties;
 
         /// <summary>
         /// Picks the partner's unique id for one property. Position means either axis flag, so
@@ -82,8 +82,8 @@ namespace LudumDareTest2.Systems
         {
             // The line lists are rebuilt every frame, so a link that is broken stops being drawn
             // right away.
-            connectedThings.Clear();
-            connectedThings2.Clear();
+            linkPoints.Clear();
+            linkProperties.Clear();
             EntityManager entityManager = EntityManager.Main;
 
             for (int i=0;i<this.partitionIndex;i++)
@@ -160,20 +160,20 @@ namespace LudumDareTest2.Systems
                 {
                     Entity otherEntity = entityManager.GetEntityByUniqueId(otherUniqueIdPos);
                     Placement otherPlacement = placementComponents.GetComponentFor(otherEntity);
-                    connectedThings.Add(placement1.Position.XY());
-                    connectedThings.Add(otherPlacement.Position.XY());
-                    connectedThings2.Add(EntangledProperties.Position);
-                    connectedThings2.Add(EntangledProperties.Position);
+                    linkPoints.Add(placement1.Position.XY());
+                    linkPoints.Add(otherPlacement.Position.XY());
+                    linkProperties.Add(EntangledProperties.Position);
+                    linkProperties.Add(EntangledProperties.Position);
                 }
                 int otherUniqueIdOrient = GetUniqueIdOfPair(EntangledProperties.Orientation, entanglement);
                 if (otherUniqueIdOrient != -1)
                 {
                     Entity otherEntity = entityManager.GetEntityByUniqueId(otherUniqueIdOrient);
                     Placement otherPlacement = placementComponents.GetComponentFor(otherEntity);
-                    connectedThings.Add(placement1.Position.XY());
-                    connectedThings.Add(otherPlacement.Position.XY());
-                    connectedThings2.Add(EntangledProperties.Orientation);
-                    connectedThings2.Add(EntangledProperties.Orientation);
+                    linkPoints.Add(placement1.Position.XY());
+                    linkPoints.Add(otherPlacement.Position.XY());
+                    linkProperties.Add(EntangledProperties.Orientation);
+                    linkProperties.Add(EntangledProperties.Orientation);
                 }
 
             }
@@ -207,8 +207,8 @@ namespace LudumDareTest2.Systems
                 case Message.EntanglementOriginator:
                     {
                         // The property to originate arrives packed into data.Int32.
-                        EntangledProperties b = (EntangledProperties)data.Int32;
-                        if (b == EntangledProperties.All)
+                        EntangledProperties property = (EntangledProperties)data.Int32;
+                        if (property == EntangledProperties.All)
                             throw new ArgumentException("Can only entangle one");
 
                         // Reset first, so a property the entity is not linked by leaves it with no
@@ -218,12 +218,12 @@ namespace LudumDareTest2.Systems
                         Entanglement entanglement = entanglementComponents.GetComponentFor(target);
                         if (entanglement != null)
                         {
-                            if ((entanglement.EntangledProperties & b) != 0)
+                            if ((entanglement.EntangledProperties & property) != 0)
                             {
-                                originators[target.LiveId] = b;
+                                originators[target.LiveId] = property;
                             }
-                            // Clears the partner of every link this entity has, even when b names
-                            // a different link, so only one end of each pair is ever active.
+                            // Clears the partner of every link this entity has, even when property
+                            // names a different link, so only one end of each pair is ever active.
                             if ((entanglement.EntangledProperties & EntangledProperties.Position) != 0)
                             {
                                 Entity otherEntity = EntityManager.Main.GetEntityByUniqueId(entanglement.UniqueIdOfPairPosition);
@@ -255,7 +255,7 @@ namespace LudumDareTest2.Systems
             phase += 0.22F;
             phase = phase % MathHelper.TwoPi;
 
-            if (connectedThings.Count > 0)
+            if (linkPoints.Count > 0)
             {
                 entanglementEffect.Parameters["View"].SetValue(this.camera.View);
                 // The Y scale uses LaserSystem.philScale, so these beams stretch the same way the
@@ -268,10 +268,10 @@ namespace LudumDareTest2.Systems
 
                 // Each point pair becomes one quad of four vertices: vertex index = point index ×
                 // 2, so point i = 2 maps to vertices 4 through 7.
-                for (int i=0;i<this.connectedThings.Count;i+=2)
+                for (int i=0;i<this.linkPoints.Count;i+=2)
                 {
-                    Vector2 a = this.connectedThings[i] + standardOffset;
-                    Vector2 b = this.connectedThings[i+1] + standardOffset;
+                    Vector2 a = this.linkPoints[i] + standardOffset;
+                    Vector2 b = this.linkPoints[i+1] + standardOffset;
                     Vector2 vec = b - a;
                     float distance = vec.Length();
                     // This is the perpendicular to the segment, half the beam width long. A
@@ -280,16 +280,16 @@ namespace LudumDareTest2.Systems
                     Vector2 ortho = distance > 0 ? Vector2.Normalize(new Vector2(vec.Y, -vec.X)) * EffectWidth * .5f : Vector2.Zero;
 
                     Color color = new Color(32, 218, 165);
-                    EntangledProperties arg = this.connectedThings2[i];
+                    EntangledProperties property = this.linkProperties[i];
                     // The U coordinate grows with distance, so with LinearWrap the texture repeats
                     // along the beam instead of stretching. Colour and repeat rate tell the link
                     // kinds apart.
-                    float colorRand = 0.5F;
-                    if ((arg & EntangledProperties.Position) != 0)
+                    float repeatRate = 0.5F;
+                    if ((property & EntangledProperties.Position) != 0)
                     {
-                        if ((arg & EntangledProperties.Orientation) != 0)
+                        if ((property & EntangledProperties.Orientation) != 0)
                         {
-                            colorRand = 0.71F;
+                            repeatRate = 0.71F;
                             color = new Color(218, 218, 165);
                         }
                         else
@@ -300,14 +300,14 @@ namespace LudumDareTest2.Systems
 
                     int index = i * 2;
                     this.laserVertices[index] = new VertexPositionColorTexture(new Vector3(a + ortho, 0), color, new Vector2( 0, 0));
-                    this.laserVertices[index + 1] = new VertexPositionColorTexture(new Vector3(b + ortho, 0), color, new Vector2( distance * colorRand, 0));
+                    this.laserVertices[index + 1] = new VertexPositionColorTexture(new Vector3(b + ortho, 0), color, new Vector2( distance * repeatRate, 0));
                     this.laserVertices[index + 2] = new VertexPositionColorTexture(new Vector3(a - ortho, 0), color, new Vector2( 0, 1));
-                    this.laserVertices[index + 3] = new VertexPositionColorTexture(new Vector3(b - ortho, 0), color, new Vector2( distance * colorRand, 1));
+                    this.laserVertices[index + 3] = new VertexPositionColorTexture(new Vector3(b - ortho, 0), color, new Vector2( distance * repeatRate, 1));
                 }
                 game.GraphicsDevice.SamplerStates[0] = SamplerState.LinearWrap;
                 // The primitive count equals the number of points. That gives 2 triangles per
                 // segment, since each segment contributes 2 points.
-                game.GraphicsDevice.DrawUserIndexedPrimitives(PrimitiveType.TriangleList, laserVertices, 0, laserVertices.Length, laserIndices, 0, this.connectedThings.Count);
+                game.GraphicsDevice.DrawUserIndexedPrimitives(PrimitiveType.TriangleList, laserVertices, 0, laserVertices.Length, laserIndices, 0, this.linkPoints.Count);
             }
         }
 

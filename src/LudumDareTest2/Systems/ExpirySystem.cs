@@ -15,7 +15,7 @@ namespace LudumDareTest2.Systems
         const float TimeStep = 1.0f / Expiry.TimeStep;
         IComponentMapper<Expiry> expiryComponents;
 
-        float ellapsedSoFar = 0;
+        float elapsedSoFar = 0;
         // Actually in 16ths of a second
         uint totalAbsoluteTime = 0;
 
@@ -29,11 +29,11 @@ namespace LudumDareTest2.Systems
 
         public void Update(GameTime gameTime)
         {
-            ellapsedSoFar += (float)gameTime.ElapsedGameTime.TotalSeconds;
-            // One tick is added for each whole TimeStep passed. The rest stays in ellapsedSoFar.
-            while (ellapsedSoFar > TimeStep)
+            elapsedSoFar += (float)gameTime.ElapsedGameTime.TotalSeconds;
+            // One tick is added for each whole TimeStep passed. The rest stays in elapsedSoFar.
+            while (elapsedSoFar > TimeStep)
             {
-                ellapsedSoFar -= TimeStep;
+                elapsedSoFar -= TimeStep;
                 totalAbsoluteTime++;
             }
         }

@@ -39,7 +39,7 @@ namespace LudumDareTest2.Systems
         /// </summary>
         private int promptLiveId = -1;
         private int activeEntityLiveId = -1;
-        private float timeEllapsed;
+        private float timeElapsed;
 
         public InputSystem(CollisionSystem collisionSystem, Camera camera, Game game)
             : base(new int[] { ComponentTypeIds.Input },
@@ -62,7 +62,7 @@ namespace LudumDareTest2.Systems
             previousGamePadState = currentGamePadState;
             currentGamePadState = GamePad.GetState(PlayerIndex.One);
             // Frame length in seconds, held for use in OnProcessEntities.
-            timeEllapsed = (float)gameTime.ElapsedGameTime.TotalSeconds;
+            timeElapsed = (float)gameTime.ElapsedGameTime.TotalSeconds;
         }
 
         protected override void OnEntityRemoved(Entity entity, int liveId)

@@ -208,10 +208,10 @@ namespace LudumDareTest2.Systems
             bool bail;
             // Each source steps cell by cell until the beam is absorbed, turns black or leaves the
             // grid.
-            foreach (int lsourceIndex in laserSourceIndices)
+            foreach (int laserSourceIndex in laserSourceIndices)
             {
-                xInitial = lsourceIndex % Grid.Width;
-                yInitial = lsourceIndex / Grid.Width;
+                xInitial = laserSourceIndex % Grid.Width;
+                yInitial = laserSourceIndex / Grid.Width;
                 Entity prevEntity = GetEntityAt(xInitial, yInitial, out bail);
                 Placement placement = placementComponents.GetComponentFor(prevEntity);
                 Point direction = placement.GetOrientationPoint();
@@ -224,7 +224,7 @@ namespace LudumDareTest2.Systems
                 {
                     done = true;
                     AddLaserSegment(xInitial, yInitial,
-                        direction, Color.Lerp(laserColor, Color.White, 0.2f), lsourceIndex);
+                        direction, Color.Lerp(laserColor, Color.White, 0.2f), laserSourceIndex);
                     xInitial += direction.X;
                     yInitial += direction.Y;
                     Entity entity = GetEntityAt(xInitial, yInitial, out bail);
@@ -292,19 +292,19 @@ namespace LudumDareTest2.Systems
                         }
                         else if (intr.LaserEffect == LaserEffect.Deflector)
                         {
-                            Point tgridDir = placement.GetOrientationPoint();
+                            Point placementDirection = placement.GetOrientationPoint();
                             Point sideDirection = intr.GetOrientationPoint(placement.IntegerOrientation);
                             // A deflector has two open faces, its placement direction and its side
                             // direction. A beam entering either face leaves by the other; other
                             // beams pass straight through.
-                            if (tgridDir.Add(direction) == Point.Zero)
+                            if (placementDirection.Add(direction) == Point.Zero)
                             {
                                 direction = sideDirection;
                                 done = false;
                             }
                             else if (sideDirection.Add(direction) == Point.Zero)
                             {
-                                direction = tgridDir;
+                                direction = placementDirection;
                                 done = false;
                             }
                             else

@@ -33,7 +33,7 @@ namespace LudumDareTest2.Systems
         private Camera camera;
         private MouseState previousMouseState;
         private MouseState currentMouseState;
-        private float timeEllapsed;
+        private float timeElapsed;
 
         private int draggingLiveId = -1;
 
@@ -63,7 +63,7 @@ namespace LudumDareTest2.Systems
         {
             previousMouseState = currentMouseState;
             currentMouseState = Mouse.GetState();
-            timeEllapsed = (float)gameTime.ElapsedGameTime.TotalSeconds;
+            timeElapsed = (float)gameTime.ElapsedGameTime.TotalSeconds;
 
 
             // Eases toward the target each frame, so the sound fades instead of jumping.
@@ -157,10 +157,10 @@ namespace LudumDareTest2.Systems
                             // A quarter turn per click; orientation 3 becomes 4, 360 degrees, not
                             // wrapped to 0.
                             newIntegerOrientation++;
-                            bool shouldSerialize;
+                            bool created;
                             // Adds an Animation component each click to run the turn from the
                             // current angle.
-                            var animation = (Animation)manager.AddComponentToEntity(entity, ComponentTypeIds.Animation, out shouldSerialize);
+                            var animation = (Animation)manager.AddComponentToEntity(entity, ComponentTypeIds.Animation, out created);
 
                             var newOrientationAngle = newIntegerOrientation * 90;
                             swoosh.Play();
@@ -181,8 +181,8 @@ namespace LudumDareTest2.Systems
                         entity.SendMessage(Message.EntanglementOriginator, (int)EntangledProperties.Position, this);
                         // start moving to it
                         mouseDelta /= camera.Scale;
-                        var objectDelta = objectDragStart + mouseDelta;
-                        placementComponent.Position = objectDelta;
+                        var objectPosition = objectDragStart + mouseDelta;
+                        placementComponent.Position = objectPosition;
                     }
 
                     if (reachedDragThreshold)

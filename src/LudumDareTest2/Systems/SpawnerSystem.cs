@@ -20,7 +20,7 @@ namespace LudumDareTest2.Systems
         IComponentMapper<Placement> placementComponents;
         IComponentMapper<Spawner> spawnerComponents;
 
-        float ellapsedSoFar = 0.0f;
+        float elapsedSoFar = 0.0f;
         uint totalAbsoluteTime = 0;
 
         public SpawnerSystem()
@@ -34,12 +34,12 @@ namespace LudumDareTest2.Systems
         {
             float delta = (float)gameTime.ElapsedGameTime.TotalSeconds;
 
-            this.ellapsedSoFar += delta;
+            this.elapsedSoFar += delta;
 
-            // Adds one tick for each whole TimeStep passed; the rest stays in ellapsedSoFar.
-            while (this.ellapsedSoFar > TimeStep)
+            // Adds one tick for each whole TimeStep passed; the rest stays in elapsedSoFar.
+            while (this.elapsedSoFar > TimeStep)
             {
-                this.ellapsedSoFar -= TimeStep;
+                this.elapsedSoFar -= TimeStep;
                 ++this.totalAbsoluteTime;
             }
         }

@@ -21,7 +21,7 @@ namespace LudumDareTest2.Systems
         const float secondsConsideredAWin = 1.0F;
 
         protected float[] timeContactMadePerSlot = new float[EntityManager.MaxEntities];
-        float timeEllapsed;
+        float timeElapsed;
 
         public WinningSystem(ContentManager content)
             : base(new int[] { ComponentTypeIds.LaserInteractive }, null)
@@ -50,7 +50,7 @@ namespace LudumDareTest2.Systems
         public void Update(GameTime gameTime)
         {
             // Stores only the frame delta; it is added on during entity processing.
-            this.timeEllapsed = (float)gameTime.ElapsedGameTime.TotalSeconds;
+            this.timeElapsed = (float)gameTime.ElapsedGameTime.TotalSeconds;
         }
 
         public bool Won { get; set; }
@@ -71,7 +71,7 @@ namespace LudumDareTest2.Systems
                
                 if (interactive.MadeContact)
                 {
-                    timeContactMadePerSlot[liveId] += this.timeEllapsed;
+                    timeContactMadePerSlot[liveId] += this.timeElapsed;
                 }
                 else
                 {

@@ -21,12 +21,12 @@ namespace LudumDareTest2.Systems
             placementComponents = EntityManager.Main.GetComponentManager<Placement>(Placement.ComponentId);
         }
 
-        private float ellapsed;
+        private float elapsed;
         public void Update(GameTime gameTime)
         {
             // Holds only the last frame's delta, not a running total, so Update must run before
             // each OnProcessEntities.
-            ellapsed = (float)gameTime.ElapsedGameTime.TotalSeconds;
+            elapsed = (float)gameTime.ElapsedGameTime.TotalSeconds;
         }
 
         protected override int OnHandleMessage(Entity target, Message message, ref MessageData data, object sender)
@@ -58,7 +58,7 @@ namespace LudumDareTest2.Systems
                 Animation animation = animationComponents.GetComponentFor(entity);
                 Placement placement = placementComponents.GetComponentFor(entity);
 
-                animation.SecondsRemaining -= this.ellapsed;
+                animation.SecondsRemaining -= this.elapsed;
 
                 if (animation.SecondsRemaining <= 0)
                 {

@@ -34,11 +34,11 @@ namespace LudumDareTest2.Systems
 
 
         /// <summary>
-        /// Endpoints are stored in pairs, and connectedThings2 holds the property kind at the same
+        /// Endpoints are stored in pairs, and linkProperties holds the property kind at the same
         /// indices.
         /// </summary>
-        private List<Vector2> connectedThings;
-        private List<EntangledProperties> connectedThings2;
+        private List<Vector2> linkPoints;
+        private List<EntangledProperties> linkProperties;
         VertexPositionColorTexture[] laserVertices;
         /// <summary>
         /// laserVertices holds four vertices per pair, and Draw's indexing assumes the linkage
@@ -82,8 +82,8 @@ namespace LudumDareTest2.Systems
 
         protected override void OnProcessEntities()
         {
-            connectedThings.Clear();
-            connectedThings2.Clear();
+            linkPoints.Clear();
+            linkProperties.Clear();
 
             EntityManager entityManager = EntityManager.Main;
             for (int partitionIIndex = 0; partitionIIndex < this.partitionIndex; partitionIIndex++)
@@ -172,10 +172,10 @@ namespace LudumDareTest2.Systems
                     Placement placementOfMirrored = placementComponents.GetComponentFor(entityBeingMirrored);
 
 
-                    connectedThings.Add(placement.Position.XY());
-                    connectedThings.Add(placementOfMirrored.Position.XY());
-                    connectedThings2.Add(EntangledProperties.Position);
-                    connectedThings2.Add(EntangledProperties.Position);
+                    linkPoints.Add(placement.Position.XY());
+                    linkPoints.Add(placementOfMirrored.Position.XY());
+                    linkProperties.Add(EntangledProperties.Position);
+                    linkProperties.Add(EntangledProperties.Position);
                 }
 
                 int positionEntanglementUniqueId2 = GetUniqueIdOfPair(EntangledProperties.Orientation, entanglement);
@@ -185,10 +185,10 @@ namespace LudumDareTest2.Systems
                     Entity entityBeingMirrored = entityManager.GetEntityByUniqueId(positionEntanglementUniqueId2);
                     Placement placementOfMirrored = placementComponents.GetComponentFor(entityBeingMirrored);
 
-                    connectedThings.Add(placement.Position.XY());
-                    connectedThings.Add(placementOfMirrored.Position.XY());
-                    connectedThings2.Add(EntangledProperties.Orientation);
-                    connectedThings2.Add(EntangledProperties.Orientation);
+                    linkPoints.Add(placement.Position.XY());
+                    linkPoints.Add(placementOfMirrored.Position.XY());
+                    linkProperties.Add(EntangledProperties.Orientation);
+                    linkProperties.Add(EntangledProperties.Orientation);
                 }
             }
         }
@@ -268,7 +268,7 @@ namespace LudumDareTest2.Systems
             // Wraps the phase to stay inside one cycle so the float keeps its precision over long
             // play.
             phase = phase % (MathHelper.TwoPi);
-            if (connectedThings.Count > 0)
+            if (linkPoints.Count > 0)
             {
                 this.entanglementEffect.Parameters["View"].SetValue(camera.View);
                 this.entanglementEffect.Parameters["World"].SetValue(Matrix.CreateScale(camera.Scale, camera.Scale * LaserSystem.philScale, 1));
@@ -277,10 +277,10 @@ namespace LudumDareTest2.Systems
                 this.entanglementEffect.CurrentTechnique.Passes[0].Apply();
 
 
-                for (int iLaserLinkages = 0; iLaserLinkages < connectedThings.Count; iLaserLinkages += 2)
+                for (int iLaserLinkages = 0; iLaserLinkages < linkPoints.Count; iLaserLinkages += 2)
                 {
-                    Vector2 originalA = connectedThings[iLaserLinkages];
-                    Vector2 originalB = connectedThings[iLaserLinkages + 1];
+                    Vector2 originalA = linkPoints[iLaserLinkages];
+                    Vector2 originalB = linkPoints[iLaserLinkages + 1];
                     Vector2 a = originalA;
                     Vector2 b = originalB;
 
@@ -297,7 +297,7 @@ namespace LudumDareTest2.Systems
 
                     Color color = new Color(32, 218, 165);
 
-                    EntangledProperties ep = connectedThings2[iLaserLinkages];
+                    EntangledProperties ep = linkProperties[iLaserLinkages];
                     float textureWrap = 0.5f;
                     if ((ep & EntangledProperties.Position) != 0)
                     {
@@ -335,7 +335,7 @@ namespace LudumDareTest2.Systems
                         laserVertices.Length,
                         laserIndices,
                         0,
-                        connectedThings.Count);
+                        linkPoints.Count);
             }
         }
 

@@ -17,7 +17,7 @@ namespace LudumDareTest2.Systems
 
         IComponentMapper<Expiry> expiryComponents;
 
-        float ellapsedSoFar;
+        float elapsedSoFar;
         uint totalAbsoluteTime;
         List<int> removeEntityWorker = new List<int>();
 
@@ -25,13 +25,13 @@ namespace LudumDareTest2.Systems
         {
             float delta = (float)gameTime.ElapsedGameTime.TotalSeconds;
 
-            this.ellapsedSoFar += delta;
+            this.elapsedSoFar += delta;
 
             // One tick is added for each whole tick the frame took; the rest stays in
-            // ellapsedSoFar for later updates.
-            while (this.ellapsedSoFar > TimeStep)
+            // elapsedSoFar for later updates.
+            while (this.elapsedSoFar > TimeStep)
             {
-                this.ellapsedSoFar -= TimeStep;
+                this.elapsedSoFar -= TimeStep;
                 ++this.totalAbsoluteTime;
             }
         }

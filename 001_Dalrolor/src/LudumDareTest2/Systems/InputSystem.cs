@@ -23,7 +23,7 @@ namespace LudumDareTest2.Systems
 		private Camera camera;
 		GamePadState previousGamePadState;
 		GamePadState currentGamePadState;
-		float timeEllapsed;
+		float timeElapsed;
 		List<int> potentialPromptEntityLiveIds = new List<int>();
 		/// <summary>
 		/// -1 means no entity. OnEntityRemoved resets both ids to it.
@@ -52,7 +52,7 @@ namespace LudumDareTest2.Systems
 		{
 			this.previousGamePadState = this.currentGamePadState;
 			this.currentGamePadState = GamePad.GetState( PlayerIndex.One );
-			this.timeEllapsed = ( float )gameTime.ElapsedGameTime.TotalSeconds;
+			this.timeElapsed = ( float )gameTime.ElapsedGameTime.TotalSeconds;
 		}
 
 		/// <summary>

@@ -57,7 +57,7 @@ namespace LudumDareTest2.Systems
         private bool reachedDragThreshold = false;
         private Vector3 mouseDragStart = Vector3.Zero;
         private Vector3 objectDragStart = Vector3.Zero;
-        private float timeEllapsed;
+        private float timeElapsed;
 
         /// <summary>
         /// Must run once per frame before processing, since the drag speed compares the current
@@ -68,7 +68,7 @@ namespace LudumDareTest2.Systems
             previousMouseState = currentMouseState;
             currentMouseState = Mouse.GetState();
 
-            timeEllapsed = (float)gameTime.ElapsedGameTime.TotalSeconds;
+            timeElapsed = (float)gameTime.ElapsedGameTime.TotalSeconds;
 
             //Handle audio
             currentVibrateVolume = MathHelper.SmoothStep(currentVibrateVolume, vibrateVolumeTarget, 0.2f);

@@ -48,13 +48,13 @@ namespace LudumDareTest2.Systems
         protected float[] timeContactMadePerSlot = new float[EntityManager.MaxEntities];
 
         private IComponentMapper<LaserInteractive> laserComponents;
-        private float timeEllapsed = 0;
+        private float timeElapsed = 0;
 
         public void Update(GameTime gameTime)
         {
             // Only the last frame's delta is kept; it is summed into timeContactMadePerSlot while
             // contact lasts.
-            this.timeEllapsed = (float)gameTime.ElapsedGameTime.TotalSeconds;
+            this.timeElapsed = (float)gameTime.ElapsedGameTime.TotalSeconds;
         }
 
         private const float timeToWin = 1.0f;//amount of time the laser has to be in contact
@@ -83,7 +83,7 @@ namespace LudumDareTest2.Systems
 
                 if (laserInteractive.MadeContact)
                 {
-                    timeContactMadePerSlot[liveId] += timeEllapsed;
+                    timeContactMadePerSlot[liveId] += timeElapsed;
                 }
                 else
                 {

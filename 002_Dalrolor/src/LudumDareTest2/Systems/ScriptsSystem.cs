@@ -36,8 +36,8 @@ namespace LudumDareTest2.Systems
                 // no scripts.
                 if (scriptsComponent == null)
                 {
-                    bool shouldSerialize;
-                    scriptsComponent = (Scripts)EntityManager.Main.AddComponentToEntity(target, (int)ComponentTypeId.Scripts, out shouldSerialize);
+                    bool created;
+                    scriptsComponent = (Scripts)EntityManager.Main.AddComponentToEntity(target, (int)ComponentTypeId.Scripts, out created);
                 }
 
                 scriptsComponent.AddScriptId(templateId);

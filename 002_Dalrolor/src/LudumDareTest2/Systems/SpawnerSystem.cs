@@ -14,7 +14,7 @@ namespace LudumDareTest2.Systems
         IComponentMapper<Placement> placementComponents;
         IComponentMapper<Spawner> spawnerComponents;
 
-        float ellapsedSoFar = 0;
+        float elapsedSoFar = 0;
         // Actually in 16ths of a second
         uint totalAbsoluteTime = 0;
 
@@ -26,10 +26,10 @@ namespace LudumDareTest2.Systems
 
         public void Update(GameTime gameTime)
         {
-            ellapsedSoFar += (float)gameTime.ElapsedGameTime.TotalSeconds;
-            while (ellapsedSoFar > TimeStep)
+            elapsedSoFar += (float)gameTime.ElapsedGameTime.TotalSeconds;
+            while (elapsedSoFar > TimeStep)
             {
-                ellapsedSoFar -= TimeStep;
+                elapsedSoFar -= TimeStep;
                 totalAbsoluteTime++;
             }
         }

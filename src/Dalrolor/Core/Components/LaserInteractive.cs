@@ -184,13 +184,13 @@ namespace Dalrolor.Core.Components
         {
             // Contact flags are copied too, so a template's flags carry over until the laser
             // system next resets them.
-            LaserInteractive _template = template as LaserInteractive;
-            this.LaserEffect = _template.LaserEffect;
-            this.IntegerOrientationOffset = _template.IntegerOrientationOffset;
-            this.Color = _template.Color;
-            this.MadeContactR = _template.MadeContactR;
-            this.MadeContactG = _template.MadeContactG;
-            this.MadeContactB = _template.MadeContactB;
+            LaserInteractive typedTemplate = template as LaserInteractive;
+            this.LaserEffect = typedTemplate.LaserEffect;
+            this.IntegerOrientationOffset = typedTemplate.IntegerOrientationOffset;
+            this.Color = typedTemplate.Color;
+            this.MadeContactR = typedTemplate.MadeContactR;
+            this.MadeContactG = typedTemplate.MadeContactG;
+            this.MadeContactB = typedTemplate.MadeContactB;
         }
     }
 }
