@@ -62,7 +62,7 @@ namespace LudumDareTest2
                     EntityTemplate template = EntityTemplateManager.GetTemplateByName(inputs[0]);
 
                     // The level number is prefixed so that templates from different levels do not
-                    // clash. The true argument presumably allows the level to be reloaded.
+                    // clash. The true argument replaces the copy an earlier load made.
                     string templateName = this.LevelNumber.ToString() + c.ToString();
                     template = EntityTemplate.CreateFromOther(templateName, template);
 

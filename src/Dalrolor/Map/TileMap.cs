@@ -73,7 +73,7 @@ namespace Dalrolor.Map
             }
             set
             {
-                dirty = value; ;
+                dirty = value;
             }
         }
     }
